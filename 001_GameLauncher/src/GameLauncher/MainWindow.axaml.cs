@@ -704,7 +704,7 @@ public partial class MainWindow : Window
                                 new ListElementControl
                                 {
                                     Name = "ListElement_AllGames",
-                                    Category = Category.All,
+                                    Category = Category.AllGames,
                                     LabelContent = "All games",
                                     IsSelected = true,
                                     Count = "0"
@@ -891,7 +891,7 @@ public partial class MainWindow : Window
             }
         };
 
-        Content = new Panel
+        base.Content = new Panel
         {
             Children =
             {
@@ -989,5 +989,6 @@ public partial class MainWindow : Window
         }
         NameScope.SetNameScope(this, nameScope);
         nameScope.Complete();
+        InitializeComponent(loadXaml: false);
     }
 }

@@ -86,17 +86,17 @@ namespace GameLauncher
 
         public void RepairButtonClicked(object sender = null, RoutedEventArgs e = null)
         {
-            patcherFunctions.StartMainAppPatch();
+            patcherFunctions.StartMainAppPatch(false);
         }
 
         public void PlayButtonClicked()
         {
-            _ = patcherFunctions.PlayButtonClicked();
+            patcherFunctions.PlayButtonClicked();
         }
 
         public void ShowGameInExplorerClicked(object sender = null, RoutedEventArgs e = null)
         {
-            _ = patcherFunctions.ShowGameInExplorerClicked();
+            patcherFunctions.ShowGameInExplorerClicked();
         }
 
         public void ShowGameSettingsClicked(object sender = null, RoutedEventArgs e = null)

@@ -43,7 +43,7 @@ public sealed class PlayInFlight
 
         var patchRunning = host.IsPatchRunning;
         if (!attempt.MayStillLaunch(host.CurrentServerId, patchRunning))
-            return patchRunning ? PlayOutcome.PatchRunning : PlayOutcome.ServerChanged;
+            return patchRunning ? PlayOutcome.Updating : PlayOutcome.ServerChanged;
 
         host.StartGame();
         return PlayOutcome.Launched;

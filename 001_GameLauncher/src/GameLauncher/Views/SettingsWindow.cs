@@ -25,13 +25,13 @@ public class SettingsWindow : Window
         Height = 520;
         CanResize = false;
         WindowStartupLocation = WindowStartupLocation.CenterScreen;
-        Title = Localization.Get(LocalizationID.window_settings_title);
+        Title = Localization.Get(LocalizationID.Settings);
 
         StackPanel root = new() { Margin = new Thickness(20), Spacing = 12 };
 
         TextBlock title = new()
         {
-            Text = Localization.Get(LocalizationID.window_settings_header),
+            Text = Localization.Get(LocalizationID.Settings_LauncherSettings_LauncherSettingsTitle),
             FontSize = 24,
             FontWeight = Avalonia.Media.FontWeight.Bold,
             Foreground = Brushes.White
@@ -39,7 +39,7 @@ public class SettingsWindow : Window
 
         TextBlock languageIntro = new()
         {
-            Text = Localization.Get(LocalizationID.lbl_language),
+            Text = Localization.Get(LocalizationID.Settings_LauncherSettings_UILanguage),
             FontSize = 15,
             Foreground = Brushes.White
         };
@@ -68,7 +68,7 @@ public class SettingsWindow : Window
 
         TextBlock launchAction = new()
         {
-            Text = Localization.Get(LocalizationID.lbl_onstart_action),
+            Text = Localization.Get(LocalizationID.Settings_LauncherSettings_OnAppLaunch),
             FontSize = 15,
             Foreground = Brushes.White
         };
@@ -80,9 +80,9 @@ public class SettingsWindow : Window
             HorizontalAlignment = HorizontalAlignment.Left
         };
 
-        _onAppLaunch.Items.Add(Localization.Get(LocalizationID.onstart_action_google_chrome));
-        _onAppLaunch.Items.Add(Localization.Get(LocalizationID.onstart_action_microsoft_edge));
-        _onAppLaunch.Items.Add(Localization.Get(LocalizationID.onstart_action_nothing));
+        _onAppLaunch.Items.Add(Localization.Get(LocalizationID.Settings_LauncherSettingsOnAppLaunchDropdown_Open));
+        _onAppLaunch.Items.Add(Localization.Get(LocalizationID.Settings_LauncherSettingsOnAppLaunchDropdown_Minimize));
+        _onAppLaunch.Items.Add(Localization.Get(LocalizationID.Settings_LauncherSettingsOnAppLaunchDropdown_Close));
 
         TextBlock resolutionLbl = new()
         {
@@ -106,7 +106,7 @@ public class SettingsWindow : Window
 
         TextBlock locationHeader = new()
         {
-            Text = Localization.Get(LocalizationID.lbl_install_dir_header),
+            Text = Localization.Get(LocalizationID.Settings_DownloadsSettings_DownloadsSettingsTitle),
             FontSize = 17,
             FontWeight = Avalonia.Media.FontWeight.Bold,
             Foreground = Brushes.White,
@@ -115,7 +115,7 @@ public class SettingsWindow : Window
 
         TextBlock locationDescription = new()
         {
-            Text = Localization.Get(LocalizationID.lbl_install_dir_description),
+            Text = Localization.Get(LocalizationID.Settings_DownloadsSettings_DefaultInstallLocation),
             FontSize = 15,
             Foreground = Brushes.White
         };
@@ -135,7 +135,7 @@ public class SettingsWindow : Window
         location.Children.Add(_useDefaultInstall);
         location.Children.Add(new TextBlock
         {
-            Text = Localization.Get(LocalizationID.tick_default_install_dir),
+            Text = Localization.Get(LocalizationID.Settings_DownloadsSettings_UseDefaultInstallLocation),
             Foreground = Brushes.White,
             VerticalAlignment = VerticalAlignment.Center
         });
@@ -149,7 +149,7 @@ public class SettingsWindow : Window
 
         _changeLocation = new Button()
         {
-            Content = Localization.Get(LocalizationID.btn_change_dir),
+            Content = Localization.Get(LocalizationID.Settings_DownloadsSettings_ChangeLocation),
             Height = 30,
             Background = new SolidColorBrush(Avalonia.Media.Color.Parse("#FF0085FF")),
             Foreground = Brushes.White

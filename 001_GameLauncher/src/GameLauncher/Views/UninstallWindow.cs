@@ -35,7 +35,7 @@ public class UninstallWindow : Window
 
         TextBlock configirmationTb = new()
         {
-            Text = Localization.Get(LocalizationID.uninstall_confirm, gameInfo.DisplayTitle),
+            Text = Localization.Get(LocalizationID.Uninstall_UninstallText, gameInfo.DisplayTitle),
             FontSize = 14,
             Foreground = Brushes.White,
             TextWrapping = Avalonia.Media.TextWrapping.Wrap,
@@ -53,7 +53,7 @@ public class UninstallWindow : Window
 
         Button cancel = new()
         {
-            Content = Localization.Get(LocalizationID.btn_uninstall_cancel),
+            Content = Localization.Get(LocalizationID.Uninstall_No),
             Width = 120,
             Height = 36,
             Background = new SolidColorBrush(Avalonia.Media.Color.FromArgb(60, 255, 255, 255)),
@@ -64,7 +64,7 @@ public class UninstallWindow : Window
 
         Button uninstall = new()
         {
-            Content = Localization.Get(LocalizationID.btn_uninstall_confirm),
+            Content = Localization.Get(LocalizationID.Uninstall_Yes),
             Width = 160,
             Height = 36,
             Background = new SolidColorBrush(Avalonia.Media.Color.Parse("#FFB00000")),

@@ -307,12 +307,12 @@ namespace GameLauncher.Models.Patcher
             if (currentRegion == "-")
             {
                 // If the build info couldn't be fetched due to no internet/down servers, inform the user.
-                mainWindow.ViewModel.RegionVersionText = string.Format(Localization.Get(LocalizationID.version), currentAppVersion);
+                mainWindow.ViewModel.RegionVersionText = string.Format(Localization.Get(LocalizationID.MainUI_Version), currentAppVersion);
             }
             else
             {
                 // If the build info could be fetched, show the user the details.
-                mainWindow.ViewModel.RegionVersionText = string.Format(Localization.Get(LocalizationID.version_build), currentRegion, currentAppVersion);
+                mainWindow.ViewModel.RegionVersionText = string.Format(Localization.Get(LocalizationID.MainUI_RegionVersion), currentRegion, currentAppVersion);
             }
         }
 
@@ -320,7 +320,7 @@ namespace GameLauncher.Models.Patcher
         {
             mainWindow.ViewModel.ProgressTextDetail = "";
 
-            mainWindow.NewsSlideshow.ViewModel.News_Content = Localization.Get(LocalizationID.no_news_temporarily);
+            mainWindow.NewsSlideshow.ViewModel.News_Content = Localization.Get(LocalizationID.MainUI_NoNewsAtTheMoment);
 
             mainWindow.ViewModel.StatusText = "";
             mainWindow.ViewModel.RegionVersionTextVisible = false;
@@ -377,7 +377,7 @@ namespace GameLauncher.Models.Patcher
             ClearTexts();
 
             isPatchingLauncher = false;
-            bool launcherNeedsToUpdate = Patcher?.Result == PatchResult.LauncherUpdateRequired;
+            bool launcherNeedsToUpdate = Patcher?.Result == PatchResult.Success;
             if (GameFunctions.CurrentGame == null)
             {
                 SetLauncherStatus(LauncherStatus.failed);
@@ -435,7 +435,7 @@ namespace GameLauncher.Models.Patcher
                 return;
             }
 
-            if (Patcher.Result == PatchResult.PatchRequired)
+            if (Patcher.Result == PatchResult.AlreadyUpToDate)
             {
                 if (isPatchingLauncher)
                 {
@@ -461,7 +461,7 @@ namespace GameLauncher.Models.Patcher
 
                 return;
             }
-            else if (Patcher.Result == PatchResult.NoUpdates)
+            else if (Patcher.Result == PatchResult.Success)
             {
                 if (isPatchingLauncher)
                 {
@@ -498,7 +498,7 @@ namespace GameLauncher.Models.Patcher
                 return;
             }
 
-            if (Patcher.Result == PatchResult.PatchRequired)
+            if (Patcher.Result == PatchResult.AlreadyUpToDate)
             {
                 if (isPatchingLauncher)
                 {
@@ -509,7 +509,7 @@ namespace GameLauncher.Models.Patcher
 
                 return;
             }
-            else if (Patcher.Result == PatchResult.NoUpdates)
+            else if (Patcher.Result == PatchResult.Success)
             {
                 if (Patcher.Operation == PatchOperation.ApplyPatch)
                 {
@@ -637,7 +637,7 @@ namespace GameLauncher.Models.Patcher
                 return;
             }
 
-            mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.yourExecutableHasNotBeen, CURRENT_MAINAPP_EXECUTABLE);
+            mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.E_XDoesNotExist, CURRENT_MAINAPP_EXECUTABLE);
             SetLauncherStatus(LauncherStatus.failed);
 
             return;
@@ -656,7 +656,7 @@ namespace GameLauncher.Models.Patcher
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = false;
                     mainWindow.ViewModel.StatusText = "";
                     mainWindow.ViewModel.ProgressTextDetail = "";
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.play);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Play);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     UpdateRegionVersion();
                     mainWindow.ViewModel.RegionVersionTextVisible = true;
@@ -681,7 +681,7 @@ namespace GameLauncher.Models.Patcher
                 case LauncherStatus.failed:
                 default:
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = false;
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.retryDownload);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Retry);
                     mainWindow.ViewModel.ProgressTextDetail = "";
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
@@ -694,7 +694,7 @@ namespace GameLauncher.Models.Patcher
                 case LauncherStatus.downloadingUpdate:
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = true;
                     mainWindow.ViewModel.ProgressTextDetail = "";
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.downloading);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Downloading);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
                     mainWindow.ViewModel.AlreadyInstalledContentVisible = false;
@@ -712,8 +712,8 @@ namespace GameLauncher.Models.Patcher
                 case LauncherStatus.patching:
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = true;
                     mainWindow.ViewModel.ProgressTextDetail = "";
-                    mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.updating);
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.updating);
+                    mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.MainUI_MainButtonState_Patching);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Patching);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
                     mainWindow.ViewModel.AlreadyInstalledContentVisible = false;
@@ -725,8 +725,8 @@ namespace GameLauncher.Models.Patcher
                 case LauncherStatus.checkingForUpdates:
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = true;
                     mainWindow.ViewModel.ProgressTextDetail = "";
-                    mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.checkingForUpdates);
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.verifying);
+                    mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.CheckingForUpdates);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Verifying);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
                     mainWindow.ViewModel.AlreadyInstalledContentVisible = false;
@@ -738,8 +738,8 @@ namespace GameLauncher.Models.Patcher
                 case LauncherStatus.verifyingFiles:
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = true;
                     mainWindow.ViewModel.ProgressTextDetail = "";
-                    mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.verifyingFiles);
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.verifying_files);
+                    mainWindow.ViewModel.StatusText = Localization.Get(LocalizationID.MainUI_MainButtonState_VerifyingFiles);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_VerifyingFiles);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
                     mainWindow.ViewModel.AlreadyInstalledContentVisible = false;
@@ -752,7 +752,7 @@ namespace GameLauncher.Models.Patcher
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = false;
                     mainWindow.ViewModel.ProgressTextDetail = "";
                     mainWindow.ViewModel.StatusText = "";
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.update);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_ReadyToUpdate);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
                     mainWindow.ViewModel.AlreadyInstalledContentVisible = false;
@@ -767,7 +767,7 @@ namespace GameLauncher.Models.Patcher
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = false;
                     mainWindow.ViewModel.ProgressTextDetail = "";
                     mainWindow.ViewModel.StatusText = "";
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.install);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Install);
                     mainWindow.ViewModel.PlayButtonImageVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = true;
                     mainWindow.ViewModel.AlreadyInstalledContentVisible = true;
@@ -780,7 +780,7 @@ namespace GameLauncher.Models.Patcher
                     mainWindow.ViewModel.PlayButtonLoadingIconVisible = false;
                     mainWindow.ViewModel.ProgressTextDetail = "";
                     mainWindow.ViewModel.StatusText = "";
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.go_to_webstore);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_IsLinkOnly);
                     mainWindow.ViewModel.PlayButtonImageVisible = true;
                     mainWindow.ViewModel.RegionVersionTextVisible = false;
                     mainWindow.ViewModel.GameSettingsDropdownButtonVisible = false;
@@ -828,62 +828,62 @@ namespace GameLauncher.Models.Patcher
         {
             try
             {
-                mainWindow.TopButton_MyAccount.Text = Localization.Get(LocalizationID.my_account);
-                mainWindow.TopButton_Forum.Text = Localization.Get(LocalizationID.forum);
+                mainWindow.TopButton_MyAccount.Text = Localization.Get(LocalizationID.MainUI_TopOptions_MyAccount);
+                mainWindow.TopButton_Forum.Text = Localization.Get(LocalizationID.MainUI_TopOptions_Forum);
 
                 UpdateRegionVersion();
 
                 if (CurrentLauncherStatus == LauncherStatus.play)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.play);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Play);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.failed)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.retryDownload);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Retry);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.downloadingUpdate)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.downloading);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Downloading);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.patching)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.updating);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Patching);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.checkingForUpdates)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.verifying);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Verifying);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.readyToUpdate)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.update);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_ReadyToUpdate);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.requireInstall)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.install);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_Install);
                 }
                 else if (CurrentLauncherStatus == LauncherStatus.isLinkOnly)
                 {
-                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.go_to_webstore);
+                    mainWindow.ViewModel.PlayButtonText = Localization.Get(LocalizationID.MainUI_MainButtonState_IsLinkOnly);
                 }
 
-                mainWindow.lbl_Webpage.Text = Localization.Get(LocalizationID.webpage);
-                mainWindow.lbl_PatchNotes.Text = Localization.Get(LocalizationID.patch_notes);
-                mainWindow.lbl_EnvironmentTitle.Text = Localization.Get(LocalizationID.environment);
-                mainWindow.ReloadAll_ErrorLabel.Text = Localization.Get(LocalizationID.something_went_wrong);
-                mainWindow.RefreshAll_lbl_Reload.Text = Localization.Get(LocalizationID.reload);
+                mainWindow.lbl_Webpage.Text = Localization.Get(LocalizationID.MainUI_Links_Webpage);
+                mainWindow.lbl_PatchNotes.Text = Localization.Get(LocalizationID.MainUI_Links_PatchNotes);
+                mainWindow.lbl_EnvironmentTitle.Text = Localization.Get(LocalizationID.MainUI_EnvironmentTitle);
+                mainWindow.ReloadAll_ErrorLabel.Text = Localization.Get(LocalizationID.ErrorAtGetNews);
+                mainWindow.RefreshAll_lbl_Reload.Text = Localization.Get(LocalizationID.Refresh);
 
-                mainWindow.AllGamesControl.lbl_ALLGAMES.Text = Localization.Get(LocalizationID.all_games);
-                mainWindow.lbl_FAVORITES.Text = Localization.Get(LocalizationID.favorites);
+                mainWindow.AllGamesControl.lbl_ALLGAMES.Text = Localization.Get(LocalizationID.MainUI_Library_Topside_AllGames);
+                mainWindow.lbl_FAVORITES.Text = Localization.Get(LocalizationID.MainUI_Library_Topside_Favorites);
 
                 mainWindow.gameSettingsDropdownButton.RefreshLanguage();
 
-                mainWindow.ListElement_AllGames.LabelContent = Localization.Get(LocalizationID.all);
-                mainWindow.ListElement_FreeToPlay.LabelContent = Localization.Get(LocalizationID.free_to_play);
-                mainWindow.ListElement_Multiplayer.LabelContent = Localization.Get(LocalizationID.multiplayer);
-                mainWindow.ListElement_MacOS.LabelContent = Localization.Get(LocalizationID.mac_os);
-                mainWindow.ListElement_Mobile.LabelContent = Localization.Get(LocalizationID.mobile);
-                mainWindow.ListElement_Installed.LabelContent = Localization.Get(LocalizationID.installed);
-                mainWindow.ListElement_Favorites.LabelContent = Localization.Get(LocalizationID.favorites);
+                mainWindow.ListElement_AllGames.LabelContent = Localization.Get(LocalizationID.MainUI_Library_AllGames);
+                mainWindow.ListElement_FreeToPlay.LabelContent = Localization.Get(LocalizationID.MainUI_Library_FreeToPlay);
+                mainWindow.ListElement_Multiplayer.LabelContent = Localization.Get(LocalizationID.MainUI_Library_Multiplayer);
+                mainWindow.ListElement_MacOS.LabelContent = Localization.Get(LocalizationID.MainUI_Library_MacOS);
+                mainWindow.ListElement_Mobile.LabelContent = Localization.Get(LocalizationID.MainUI_Library_Mobile);
+                mainWindow.ListElement_Installed.LabelContent = Localization.Get(LocalizationID.MainUI_Library_Installed);
+                mainWindow.ListElement_Favorites.LabelContent = Localization.Get(LocalizationID.MainUI_Library_Favorites);
 
                 mainWindow.SearchBar.RefreshLanguage();
 

@@ -244,6 +244,8 @@ namespace GameLauncherCore
 
                     { LocalizationID.MainUI_FilesDownloaded, "{0}/{1} files downloaded" },
                     { LocalizationID.MainUI_FilesProcessed, "{0}/{1} files processed" },
+                    { LocalizationID.cancelling, "Cancelling..." },
+                    { LocalizationID.waiting_for_the_current_file_to_finish, "Waiting for the current file to finish..." },
                 }
             },
 

@@ -1,0 +1,9 @@
+// PLACEHOLDER
+using Avalonia.Controls;
+namespace GameLauncher.Controls
+{
+    public class SearchBarControl : UserControl
+    {
+        public void RefreshLanguage() { }
+    }
+}

@@ -1,0 +1,2 @@
+namespace GameLauncher.Tests;
+public class PlaceholderTests { [Fact] public void Builds() => Assert.True(true); }
