@@ -1,13 +1,24 @@
 using Avalonia;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 
 [assembly: AvaloniaTestApplication(typeof(GameLauncher.Tests.TestApp))]
 
 namespace GameLauncher.Tests;
 
-// The launcher's own App, on the headless platform.
-public static class TestApp
+// The launcher's own App on the headless platform, with a desktop lifetime whose main window each test opens itself.
+public class TestApp : GameLauncher.App
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<GameLauncher.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+    public override void RegisterServices()
+    {
+        ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime();
+        base.RegisterServices();
+    }
+
+    public override void OnFrameworkInitializationCompleted()
+    {
+    }
 }

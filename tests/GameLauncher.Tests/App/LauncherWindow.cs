@@ -1,0 +1,98 @@
+using System.Security.Cryptography;
+using System.Text;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Threading;
+using GameLauncher.Models.Game;
+using GameLauncher.Models.Patcher;
+using GameLauncherCore;
+using Newtonsoft.Json;
+
+namespace GameLauncher.Tests.App;
+
+// The launcher as the program builds it: its state in a temporary folder, its host a loopback server of the test's own
+// with an up-to-date launcher manifest, and the window as the desktop lifetime's main window.
+public sealed class LauncherWindow : IDisposable
+{
+    public TestHost Host { get; } = new TestHost();
+    public string Folder { get; } = Directory.CreateTempSubdirectory("launcher").FullName;
+    public MainWindow Window { get; private set; }
+
+    public LauncherWindow()
+    {
+        LauncherStorage.Initialize(Folder);
+        LauncherConfig.HOST_URL = Host.Url;
+        HostMirrors.Set(Host.Url);
+        GameFunctions.CurrentGame = null;
+        File.WriteAllText(Path.Combine(LauncherStorage.VersionsDirectory, "Launcher_version.data"), "1.0.0");
+        Host.Put("Launcher/VersionInfo.info", Manifest("Launcher", "1.0.0"));
+    }
+
+    // A game of the host's list, as GameList.json spells it; change what a test needs.
+    public static Dictionary<string, object> Game(int id, string title, string rootName) => new()
+    {
+        ["Id"] = id, ["DisplayTitle"] = title, ["Subtitle"] = title + " subtitle", ["RootName"] = rootName,
+        ["ExecutableName"] = "Game.sh", ["Show"] = true, ["ColorHEX"] = "#3366FF", ["LinkOnly"] = false,
+        ["IsMultiplayer"] = false, ["IsMobile"] = false, ["IsWindows"] = true, ["IsMacOS"] = false, ["IsFreeToPlay"] = false,
+        ["IsFavorite"] = false
+    };
+
+    public void PutGames(params Dictionary<string, object>[] games) =>
+        Host.Put("Config/GameList.json", JsonConvert.SerializeObject(new { Games = games }));
+
+    // Publishes a version of a game's files and its manifest on the host.
+    public void PutGameVersion(string rootName, string version, params (string path, string text)[] files)
+    {
+        string folder = $"App/{rootName}/{PatcherFunctions.CurrentSelectedEnvironment}/";
+        foreach (var (path, text) in files)
+            Host.Put(folder + path, text);
+        Host.Put(folder + "VersionInfo.info", Manifest("App", version, files));
+    }
+
+    public static string Manifest(string name, string version, params (string path, string text)[] files)
+    {
+        var xml = new StringBuilder($"<?xml version=\"1.0\" encoding=\"utf-8\"?><VersionInfo><Name>{name}</Name><Version>{version}</Version><Files>");
+        foreach (var (path, text) in files)
+        {
+            byte[] data = Encoding.UTF8.GetBytes(text);
+            xml.Append($"<File Path=\"{path}\" FileSize=\"{data.Length}\" Md5Hash=\"{Convert.ToHexStringLower(MD5.HashData(data))}\" />");
+        }
+        return xml.Append("</Files></VersionInfo>").ToString();
+    }
+
+    public MainWindow Open()
+    {
+        Window = new MainWindow();
+        ((ClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime).MainWindow = Window;
+        Window.Show();
+        return Window;
+    }
+
+    // Runs the UI thread's work until the condition holds.
+    public static void WaitFor(Func<bool> condition, double seconds = 15)
+    {
+        var until = DateTime.UtcNow.AddSeconds(seconds);
+        while (DateTime.UtcNow < until)
+        {
+            Dispatcher.UIThread.RunJobs();
+            if (condition())
+                return;
+            Thread.Sleep(20);
+        }
+        Assert.Fail("Timed out waiting for the launcher.");
+    }
+
+    // The dialog the window has open over it, if any.
+    public Window Dialog => Window.OwnedWindows.LastOrDefault();
+
+    public void Dispose()
+    {
+        foreach (var dialog in Window?.OwnedWindows.ToList() ?? new List<Window>())
+            dialog.Close();
+        Window?.patcherFunctions.Patcher?.Cancel();
+        Window?.Close();
+        Host.Dispose();
+        try { Directory.Delete(Folder, true); } catch (Exception) { }
+    }
+}
