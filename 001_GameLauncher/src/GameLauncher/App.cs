@@ -1,3 +1,4 @@
+using System;
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Styling;
@@ -19,7 +20,10 @@ public class App : Application
     {
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
-            desktop.MainWindow = new MainWindow();
+            MainWindow window = new MainWindow();
+            if (window.PlatformImpl == null)
+                Environment.Exit(0); // Closed from its constructor: another launcher already runs.
+            desktop.MainWindow = window;
             WindowResolution.SetResolutionByIndex(SettingsManager.Settings.CurrentResolution);
         }
 

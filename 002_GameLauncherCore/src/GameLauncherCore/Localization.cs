@@ -102,16 +102,24 @@ namespace GameLauncherCore
 
         public static void SetLanguage(string code)
         {
-            CurrentLanguage = !string.IsNullOrEmpty(code) && LocalizationTranslations.Languages.ContainsKey(code) ? code : FallbackLanguage;
+            CurrentLanguage = LocalizationTranslations.SupportedLanguages.Any(language => language.Key == code) ? code : FallbackLanguage;
         }
 
-        // The text of the current language, or the en_US text when that language lacks it, formatted with args.
+        // The text of the current language, else of another of the same language (es_MX reads es_ES), else en_US;
+        // formatted with args.
         public static string Get(LocalizationID id, params object[] args)
         {
-            if (!LocalizationTranslations.Languages[CurrentLanguage].TryGetValue(id, out string text) &&
-                !LocalizationTranslations.Languages[FallbackLanguage].TryGetValue(id, out text))
-                return id.ToString();
+            string text = Find(id);
             return args == null || args.Length == 0 ? text : string.Format(text, args);
+        }
+
+        private static string Find(LocalizationID id)
+        {
+            foreach (string language in new[] { CurrentLanguage, CurrentLanguage.Substring(0, 3), FallbackLanguage })
+                foreach (var texts in LocalizationTranslations.Languages)
+                    if (texts.Key.StartsWith(language) && texts.Value.TryGetValue(id, out string text))
+                        return text;
+            return id.ToString();
         }
     }
 }
