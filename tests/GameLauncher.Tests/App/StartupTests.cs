@@ -1,17 +1,86 @@
+using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using GameLauncher.Controls;
+using GameLauncher.Dialogs;
+using GameLauncher.Models;
 using GameLauncher.Models.Game;
+using GameLauncherCore;
+using Newtonsoft.Json;
 
 namespace GameLauncher.Tests.App;
 
 public class StartupTests
 {
     [AvaloniaFact]
-    public void TheHostsGamesAppear()
+    public void OpensInTheSavedLanguageWithTheLauncherVersion()
     {
         using var launcher = new LauncherWindow();
-        launcher.PutGames(LauncherWindow.Game(1, "Alpha", "AlphaGame"), LauncherWindow.Game(2, "Beta", "BetaGame"));
+        SettingsManager.Settings.Language = "es_MX";
+        SettingsManager.SaveSettings();
+        launcher.PutGames(LauncherWindow.Game(1, "Alpha", "AlphaGame"));
+
         var window = launcher.Open();
-        LauncherWindow.WaitFor(() => window.gameFunctions.AvailableGames.Count == 2);
-        Assert.Equal("Alpha", GameFunctions.CurrentGame.DisplayTitle);
+        LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);
+
+        Assert.Equal("Mi cuenta", window.TopButton_MyAccount.Text);
+        Assert.Equal("TODOS LOS JUEGOS", window.AllGamesControl.lbl_ALLGAMES.Text);
+        Assert.Equal("1.0.0", window.ViewModel.LauncherVersionText);
+        Localization.SetLanguage("en_US");
+    }
+
+    [AvaloniaFact]
+    public void TheHostsGamesAppearWithTheLastSelectedOneChosen()
+    {
+        using var launcher = new LauncherWindow();
+        var favourite = LauncherWindow.Game(2, "Beta", "BetaGame");
+        favourite["IsFavorite"] = true;
+        favourite["IsFreeToPlay"] = true;
+        var hidden = LauncherWindow.Game(3, "Hidden", "HiddenGame");
+        hidden["Show"] = false;
+        launcher.PutGames(LauncherWindow.Game(1, "Alpha", "AlphaGame"), favourite, hidden);
+        SettingsManager.Settings.LastSelectedGameId = 2;
+        SettingsManager.SaveSettings();
+
+        var window = launcher.Open();
+        LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);
+
+        Assert.Equal(2, GameFunctions.CurrentGame.Id);
+        Assert.Equal(new[] { "Alpha", "Beta" }, window.GamesCovers_List.Children.OfType<GameCoverControl>().Select(c => c.DisplayTitle));
+        Assert.Equal("2", window.ListElement_AllGames.Count);
+        Assert.Equal("1", window.ListElement_FreeToPlay.Count);
+        Assert.Equal("Beta", Assert.Single(window.FavoritesGames_List.Children.OfType<GameIconControl>()).GameInfo.DisplayTitle);
+        Assert.Equal(2, SettingsManager.LoadGamesInfo().Count);
+    }
+
+    [AvaloniaFact]
+    public void WithTheHostDownTheSavedGamesLoadAfterItsDialog()
+    {
+        using var launcher = new LauncherWindow();
+        SettingsManager.SaveGamesInfo(new List<GameInfo> { new GameInfo { Id = 7, DisplayTitle = "Saved", RootName = "SavedGame", IsFreeToPlay = false, IsMultiplayer = false, IsMacOS = false, IsMobile = false } });
+
+        var window = launcher.Open();
+        LauncherWindow.WaitFor(() => launcher.Dialog is MessageBox);
+
+        Assert.Contains("Could not reach the host", ((MessageBox)launcher.Dialog).Text.Text);
+        Assert.Null(GameFunctions.CurrentGame);
+        launcher.Dialog.Close();
+        LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);
+        Assert.Equal("Saved", GameFunctions.CurrentGame.DisplayTitle);
+    }
+
+    [AvaloniaFact]
+    public void AHostListThatDoesNotParseShowsItsDialog()
+    {
+        using var launcher = new LauncherWindow();
+        launcher.Host.Put("Config/GameList.json", "{ \"Games\": [ {");
+
+        var window = launcher.Open();
+        LauncherWindow.WaitFor(() => launcher.Dialog is MessageBox);
+
+        var dialog = (MessageBox)launcher.Dialog;
+        Assert.Contains("Error deserializing GameList", dialog.Text.Text);
+        dialog.Close();
+        LauncherWindow.WaitFor(() => launcher.Dialog is MessageBox next && next != dialog);
+        Assert.Contains("No available games", ((MessageBox)launcher.Dialog).Text.Text);
     }
 }
