@@ -89,6 +89,13 @@ namespace GameLauncherCore
             listener?.LogReceived(message);
         }
 
-        public void LogToFile(Exception error) => LogToFile(error.ToString());
+        // The last error the parts logged, so the engine can tell why a download failed.
+        internal Exception LastError { get; private set; }
+
+        public void LogToFile(Exception error)
+        {
+            LastError = error;
+            LogToFile(error.ToString());
+        }
     }
 }
