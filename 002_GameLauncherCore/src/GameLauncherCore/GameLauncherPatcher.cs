@@ -330,13 +330,10 @@ namespace GameLauncherCore
             {
                 outcomes = await Task.WhenAll(files.Select(async file =>
                 {
-                    string path = LocalPath(folder, file.Path);
-                    Directory.CreateDirectory(Path.GetDirectoryName(path));
-                    string url = baseUrl + string.Join("/", Normalize(file.Path).Split('/').Select(Uri.EscapeDataString));
                     DownloadOutcome outcome = await batch.Enqueue(new DownloadRequest
                     {
-                        Url = HostMirrors.WithContentHash(url, file.Md5Hash),
-                        Path = path,
+                        Url = baseUrl + string.Join("/", Normalize(file.Path).Split('/').Select(Uri.EscapeDataString)),
+                        Path = LocalPath(folder, file.Path),
                         ExpectedSize = file.FileSize,
                         ExpectedMd5 = file.Md5Hash?.ToLowerInvariant()
                     }, file.Path);
