@@ -65,19 +65,19 @@ def publish_game(root, version):
     manifest(folder, "App", version, game_files(version), ["Saves/", "launch_args.txt"])
 
 
-def news(base, root_name, title, lang):
+def news(root, url, root_name, title, lang):
     es = lang == "es_MX"
     items = []
     for i, (head, colour) in enumerate([("Season 3", (200, 60, 60)), ("Patch 1.0.1", (60, 160, 90)),
                                         ("Community", (60, 90, 200)), ("Esports", (200, 150, 40)),
                                         ("Dev diary", (130, 70, 180))], 1):
-        write(os.path.join(base[1], "Images", f"{root_name}_news{i}.png"), png(640, 360, colour))
+        write(os.path.join(root, "Images", f"{root_name}_news{i}.png"), png(640, 360, colour))
         items.append({"header": head.upper(),
                       "title": (f"{title}: noticia {i}" if es else f"{title}: news {i}"),
                       "subtitle": ("Lo nuevo esta semana" if es else "What is new this week"),
                       "date": f"2026-12-0{i}",
                       "content": ("Texto de ejemplo de la noticia." if es else "Sample text of the news item."),
-                      "imageURL": f"{base[0]}Images/{root_name}_news{i}.png",
+                      "imageURL": f"{url}Images/{root_name}_news{i}.png",
                       "interactionURL": f"https://www.example.com/{root_name.lower()}/news/{i}",
                       "buttonText": ("Leer mas" if es else "Read more")})
     return {"MyAccountURL": "https://www.example.com/account",
@@ -110,7 +110,7 @@ def layout(root, url):
         if extra["Show"]:
             for lang in ("en_US", "es_MX"):
                 write(os.path.join(root, "News", name, f"{lang}.json"),
-                      json.dumps(news((url, root), name, title, lang), indent=2))
+                      json.dumps(news(root, url, name, title, lang), indent=2))
     write(os.path.join(root, "Config", "GameList.json"), json.dumps({"Games": entries}, indent=2))
     publish_game(root, "1.0.0")
     manifest(os.path.join(root, "Launcher"), "Launcher", LAUNCHER_VERSION,
