@@ -175,11 +175,12 @@ def main():
         publish_game(root, "1.0.1")
         print(f"Published {GAME} 1.0.1 (Data/levels.dat changed) in {root}")
         return
-    layout(root, f"http://127.0.0.1:{a.port}/")
-    if a.command == "serve":
-        server = ThreadingHTTPServer(("127.0.0.1", a.port), lambda *h: Handler(*h, directory=root))
-        print(f"Serving {root} on http://127.0.0.1:{a.port}/", flush=True)
-        server.serve_forever()
+    if a.command == "layout":
+        return layout(root, f"http://127.0.0.1:{a.port}/")
+    server = ThreadingHTTPServer(("127.0.0.1", a.port), lambda *h: Handler(*h, directory=root))
+    layout(root, f"http://127.0.0.1:{a.port}/")  # after the bind, so a second host on a busy port leaves it alone
+    print(f"Serving {root} on http://127.0.0.1:{a.port}/", flush=True)
+    server.serve_forever()
 
 
 if __name__ == "__main__":
