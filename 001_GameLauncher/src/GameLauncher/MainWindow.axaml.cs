@@ -157,7 +157,7 @@ public partial class MainWindow : Window
                 Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF)
             }
         };
-        addGameButton.PointerPressed += AddGameButton_PointerPressed;
+        addGameButton.AddHandler(PointerPressedEvent, AddGameButton_PointerPressed, handledEventsToo: true);
 
         var menuGamesSelection = new StackPanel
         {
@@ -809,9 +809,7 @@ public partial class MainWindow : Window
                                             Content = new WrapPanel
                                             {
                                                 Name = "GamesCovers_List",
-                                                Orientation = Orientation.Horizontal,
-                                                ItemWidth = 200D,
-                                                ItemHeight = 268D
+                                                Orientation = Orientation.Horizontal
                                             }
                                         }
                                     }
