@@ -1,9 +1,78 @@
-// PLACEHOLDER
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Layout;
+using Avalonia.Media;
+using GameLauncherCore;
+
 namespace GameLauncher.Controls
 {
+    // The button beside Play: a menu of the selected game's actions.
     public class GameSettingsDropdown : UserControl
     {
-        public void RefreshLanguage() { }
+        private readonly MenuItem _repair;
+        private readonly MenuItem _showInExplorer;
+        private readonly MenuItem _gameSettings;
+        private readonly MenuItem _launcherSettings;
+        private readonly MenuItem _uninstall;
+
+        public GameSettingsDropdown()
+        {
+            _repair = new MenuItem();
+            _repair.Click += (_, _) => MainWindow()?.RepairButtonClicked();
+
+            _showInExplorer = new MenuItem();
+            _showInExplorer.Click += (_, _) => MainWindow()?.ShowGameInExplorerClicked();
+
+            _gameSettings = new MenuItem();
+            _gameSettings.Click += (_, _) => MainWindow()?.ShowGameSettingsClicked();
+
+            _launcherSettings = new MenuItem();
+            _launcherSettings.Click += (_, _) => MainWindow()?.OpenOrCloseSettingsCanvas();
+
+            _uninstall = new MenuItem();
+            _uninstall.Click += (_, _) => MainWindow()?.gameFunctions.UninstallGame();
+
+            MenuFlyout menu = new() { Placement = PlacementMode.TopEdgeAlignedRight };
+            menu.Items.Add(_repair);
+            menu.Items.Add(_showInExplorer);
+            menu.Items.Add(_gameSettings);
+            menu.Items.Add(_launcherSettings);
+            menu.Items.Add(new Separator());
+            menu.Items.Add(_uninstall);
+
+            Content = new Button
+            {
+                Height = 60,
+                Margin = new Thickness(6, 0, 0, 0),
+                HorizontalAlignment = HorizontalAlignment.Stretch,
+                HorizontalContentAlignment = HorizontalAlignment.Center,
+                VerticalContentAlignment = VerticalAlignment.Center,
+                CornerRadius = new CornerRadius(6),
+                BorderThickness = new Thickness(0),
+                Background = new SolidColorBrush(Color.FromArgb(60, 255, 255, 255)),
+                Foreground = Brushes.White,
+                FontSize = 20,
+                Content = "⚙",
+                Flyout = menu
+            };
+
+            RefreshLanguage();
+        }
+
+        public void RefreshLanguage()
+        {
+            _repair.Header = Localization.Get(LocalizationID.GameSettingsDropdown_Repair);
+            _showInExplorer.Header = Localization.Get(LocalizationID.GameSettingsDropdown_ShowInExplorer);
+            _gameSettings.Header = Localization.Get(LocalizationID.GameSettingsDropdown_GameSettings);
+            _launcherSettings.Header = Localization.Get(LocalizationID.GameSettingsDropdown_LauncherSettings);
+            _uninstall.Header = Localization.Get(LocalizationID.GameSettingsDropdown_Uninstall);
+        }
+
+        private static MainWindow MainWindow()
+        {
+            IClassicDesktopStyleApplicationLifetime? appLifetime = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
+            return appLifetime?.MainWindow as MainWindow;
+        }
     }
 }
