@@ -100,9 +100,12 @@ namespace GameLauncherCore
 
         public static string CurrentLanguage { get; private set; } = FallbackLanguage;
 
+        // A language without texts of its own (es_MX) takes those of its language's other region (es_ES).
         public static void SetLanguage(string code)
         {
-            CurrentLanguage = !string.IsNullOrEmpty(code) && LocalizationTranslations.Languages.ContainsKey(code) ? code : FallbackLanguage;
+            CurrentLanguage = string.IsNullOrEmpty(code) ? FallbackLanguage
+                : LocalizationTranslations.Languages.ContainsKey(code) ? code
+                : LocalizationTranslations.Languages.Keys.FirstOrDefault(key => key.Split('_')[0] == code.Split('_')[0]) ?? FallbackLanguage;
         }
 
         // The text of the current language, or the en_US text when that language lacks it, formatted with args.
