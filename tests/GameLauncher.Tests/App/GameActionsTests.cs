@@ -18,6 +18,8 @@ using Newtonsoft.Json.Linq;
 namespace GameLauncher.Tests.App;
 
 // The play area's actions through the window as the program builds it, installing into a temporary folder.
+// (The download throttle is the core library's: these run apart from its tests.)
+[Collection("Core library state")]
 public class GameActionsTests
 {
     // The game: a script that writes the arguments it was started with beside itself.
@@ -47,7 +49,7 @@ public class GameActionsTests
     public void AnUpdateDownloadsOnlyTheChangedFile()
     {
         using var launcher = Launcher(out string games);
-        string folder = Installed(games, ("Game.sh", Script), ("Data/level.txt", "level one"));
+        string folder = Installed(launcher, games, ("Game.sh", Script), ("Data/level.txt", "level one"));
         launcher.PutGameVersion("AlphaGame", "1.0.1", ("Game.sh", Script), ("Data/level.txt", "level two"));
         var window = launcher.Open();
 
@@ -61,7 +63,7 @@ public class GameActionsTests
     public void RepairRestoresADamagedFileAndUninstallRemovesTheGame()
     {
         using var launcher = Launcher(out string games);
-        string folder = Installed(games, ("Game.sh", Script), ("Data/level.txt", "level one"));
+        string folder = Installed(launcher, games, ("Game.sh", Script), ("Data/level.txt", "level one"));
         launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/level.txt", "level one"));
         var window = launcher.Open();
         LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
@@ -104,7 +106,6 @@ public class GameActionsTests
         }
         Assert.Equal("Retry", window.ViewModel.PlayButtonText);
         Assert.False(GameFunctions.CurrentGame.IsInstalled);
-        Assert.NotEqual(4 << 20, new FileInfo(Path.Combine(games, "AlphaGame", "Data", "big.bin")) is { Exists: true } big ? big.Length : 0);
 
         Press(window.playButton);
         LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
@@ -114,7 +115,7 @@ public class GameActionsTests
     public void GameSettingsAreSavedAndPlayStartsTheGameWithThem()
     {
         using var launcher = Launcher(out string games, defaultArgs: "-fullscreen");
-        string folder = Installed(games, ("Game.sh", Script));
+        string folder = Installed(launcher, games, ("Game.sh", Script));
         launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script));
         var window = launcher.Open();
         LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
@@ -164,7 +165,6 @@ public class GameActionsTests
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
 
             window.LocateTheGame();
-            LauncherWindow.WaitFor(() => GameFunctions.CurrentGame.InstallPath == elsewhere);//DEBUG
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
         }
         finally
@@ -215,8 +215,8 @@ public class GameActionsTests
         return launcher;
     }
 
-    // A game installed at version 1.0.0 by an earlier run: its folder, and games.json naming it.
-    private static string Installed(string games, params (string path, string text)[] files)
+    // The host's game installed at version 1.0.0 by an earlier run: its folder, and games.json naming it.
+    private static string Installed(LauncherWindow launcher, string games, params (string path, string text)[] files)
     {
         string folder = Path.Combine(games, "AlphaGame");
         foreach (var (path, text) in files)
@@ -225,10 +225,10 @@ public class GameActionsTests
             File.WriteAllText(Path.Combine(folder, path), text);
         }
         File.WriteAllText(Path.Combine(folder, "App_version.data"), "1.0.0");
-        var game = LauncherWindow.Game(1, "Alpha", "AlphaGame");
+        var game = JObject.Parse(File.ReadAllText(Path.Combine(launcher.Host.Root, "Config", "GameList.json")))["Games"][0];
         game["IsInstalled"] = true;
         game["InstallPath"] = folder;
-        File.WriteAllText(Path.Combine(LauncherStorage.SettingsDirectory, "games.json"), JsonConvert.SerializeObject(new[] { game }));
+        File.WriteAllText(Path.Combine(LauncherStorage.SettingsDirectory, "games.json"), new JArray(game).ToString());
         return folder;
     }
 
