@@ -35,7 +35,7 @@ public class GameActionsTests
 
         Press(window.playButton);
         LauncherWindow.WaitFor(() => launcher.Dialog is InstallGame);
-        Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == "Install"));
+        Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
 
         LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
         string folder = Path.Combine(games, "AlphaGame");
@@ -94,7 +94,7 @@ public class GameActionsTests
         {
             Press(window.playButton);
             LauncherWindow.WaitFor(() => launcher.Dialog is InstallGame);
-            Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == "Install"));
+            Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate);
 
             Press(window.playButton);
