@@ -3,6 +3,8 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 
 [assembly: AvaloniaTestApplication(typeof(GameLauncher.Tests.TestApp))]
+// The launcher's state (LauncherStorage, the language, the mirrors, the throttle) is process-wide: one test at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
 namespace GameLauncher.Tests;
 

@@ -19,7 +19,6 @@ namespace GameLauncher.Tests.App;
 
 // The play area's actions through the window as the program builds it, installing into a temporary folder.
 // (The download throttle is the core library's: these run apart from its tests.)
-[Collection("Core library state")]
 public class GameActionsTests
 {
     // The game: a script that writes the arguments it was started with beside itself.

@@ -102,9 +102,11 @@ public class LibraryTests
 
     private static MainWindow Open(LauncherWindow launcher, int games)
     {
+        foreach (string game in new[] { "AlphaGame", "BetaGame", "GammaGame" })
+            launcher.Host.Put($"News/{game}/en_US.json", "{\"News\":[{\"title\":\"" + game + "\"}]}");
         var window = launcher.Open();
         LauncherWindow.WaitFor(() => window.gameFunctions.AvailableGames.Count == games && GameFunctions.CurrentGame != null
-            && window.AllGamesControl.IsEnabled);
+            && window.AllGamesControl.IsEnabled && window.Right_Panel.IsVisible);
         return window;
     }
 
@@ -120,7 +122,7 @@ public class LibraryTests
         LauncherWindow.WaitFor(() =>
         {
             AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-            return window.Patch_and_News_Content.Opacity == 1 && window.AllGamesControl.IsEnabled;
+            return window.Patch_and_News_Content.Opacity == 1 && window.AllGamesControl.IsEnabled && window.Right_Panel.IsVisible;
         });
         Assert.Equal("Game", window.gameFunctions.currentWindowTab);
         Assert.True(window.Patch_and_News_Content.IsHitTestVisible);

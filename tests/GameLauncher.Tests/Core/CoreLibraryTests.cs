@@ -4,13 +4,6 @@ using GameLauncherCore;
 
 namespace GameLauncher.Tests.Core;
 
-// The core library's static state (language, mirrors, throttle, storage folder) is shared: these run alone.
-[CollectionDefinition("Core library state", DisableParallelization = true)]
-public class CoreLibraryState
-{
-}
-
-[Collection("Core library state")]
 public class CoreLibraryTests
 {
     private const double MB = 1024 * 1024;

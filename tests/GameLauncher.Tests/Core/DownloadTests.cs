@@ -4,7 +4,6 @@ using GameLauncherCore;
 
 namespace GameLauncher.Tests.Core;
 
-[Collection("Core library state")]
 public class DownloadTests
 {
     private const string FilePath = "App/Game/Default/Data/a.bin";

@@ -5,7 +5,6 @@ using GameLauncherCore;
 namespace GameLauncher.Tests.Core;
 
 // The patch engine driven as PatcherFunctions drives it, against a host serving a manifest and files made here.
-[Collection("Core library state")]
 public sealed class PatcherTests : IDisposable
 {
     private const string GameManifest = "App/Game/Alpha/VersionInfo.info";
