@@ -134,6 +134,10 @@ public class GameActionsTests
         Assert.True((bool)saved["UseAdditionalLaunchArgs"]);
         Assert.Equal("-level 2", (string)saved["AdditionalLaunchArgs"]);
 
+        // What was set holds after a restart, which reads it back from games.json.
+        window.Close();
+        window = launcher.Open();
+        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
         string args = Path.Combine(folder, "args.txt");
         Press(window.playButton);
         LauncherWindow.WaitFor(() => File.Exists(args) && File.ReadAllText(args).Length > 0);
