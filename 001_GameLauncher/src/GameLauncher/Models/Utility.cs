@@ -5,6 +5,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Animation;
+using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Media.Imaging;
 using Avalonia.Styling;
 
@@ -13,6 +14,9 @@ namespace GameLauncher.Models
     public static class Utility
     {
         private static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+
+        // The launcher's main window, through the desktop lifetime.
+        public static MainWindow MainWindow => (Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow as MainWindow;
 
         // Opens an address or a folder with the desktop's own handler.
         public static void OpenURL(string url)

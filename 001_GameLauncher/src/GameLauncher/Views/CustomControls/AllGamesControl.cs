@@ -1,10 +1,11 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
+
+using GameLauncher.Models;
 
 namespace GameLauncher.Controls
 {
@@ -80,15 +81,7 @@ namespace GameLauncher.Controls
                 return;
             }
 
-            IClassicDesktopStyleApplicationLifetime? appLifetime = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
-            if (appLifetime != null)
-            {
-                MainWindow? mainWindow = appLifetime.MainWindow as MainWindow;
-                if (mainWindow != null)
-                {
-                    mainWindow.gameFunctions.AllGamesControl_MouseDown(sender, e);
-                }
-            }
+            Utility.MainWindow?.gameFunctions.AllGamesControl_MouseDown(sender, e);
         }
     }
 }

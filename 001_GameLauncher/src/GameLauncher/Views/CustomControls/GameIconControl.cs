@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
@@ -92,15 +91,7 @@ namespace GameLauncher.Controls
                 return;
             }
 
-            IClassicDesktopStyleApplicationLifetime? appLifetime = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
-            if (appLifetime != null)
-            {
-                MainWindow? mainWindow = appLifetime.MainWindow as MainWindow;
-                if (mainWindow != null)
-                {
-                    mainWindow.gameFunctions.SelectGame(GameInfo);
-                }
-            }
+            Utility.MainWindow?.gameFunctions.SelectGame(GameInfo);
         }
     }
 }

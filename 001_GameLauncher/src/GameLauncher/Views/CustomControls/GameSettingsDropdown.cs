@@ -1,8 +1,8 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Layout;
 using Avalonia.Media;
+using GameLauncher.Models;
 using GameLauncherCore;
 
 namespace GameLauncher.Controls
@@ -19,19 +19,19 @@ namespace GameLauncher.Controls
         public GameSettingsDropdown()
         {
             _repair = new MenuItem();
-            _repair.Click += (_, _) => MainWindow()?.RepairButtonClicked();
+            _repair.Click += (_, _) => Utility.MainWindow?.RepairButtonClicked();
 
             _showInExplorer = new MenuItem();
-            _showInExplorer.Click += (_, _) => MainWindow()?.ShowGameInExplorerClicked();
+            _showInExplorer.Click += (_, _) => Utility.MainWindow?.ShowGameInExplorerClicked();
 
             _gameSettings = new MenuItem();
-            _gameSettings.Click += (_, _) => MainWindow()?.ShowGameSettingsClicked();
+            _gameSettings.Click += (_, _) => Utility.MainWindow?.ShowGameSettingsClicked();
 
             _launcherSettings = new MenuItem();
-            _launcherSettings.Click += (_, _) => MainWindow()?.OpenOrCloseSettingsCanvas();
+            _launcherSettings.Click += (_, _) => Utility.MainWindow?.OpenOrCloseSettingsCanvas();
 
             _uninstall = new MenuItem();
-            _uninstall.Click += (_, _) => MainWindow()?.gameFunctions.UninstallGame();
+            _uninstall.Click += (_, _) => Utility.MainWindow?.gameFunctions.UninstallGame();
 
             MenuFlyout menu = new() { Placement = PlacementMode.TopEdgeAlignedRight };
             menu.Items.Add(_repair);
@@ -67,12 +67,6 @@ namespace GameLauncher.Controls
             _gameSettings.Header = Localization.Get(LocalizationID.GameSettingsDropdown_GameSettings);
             _launcherSettings.Header = Localization.Get(LocalizationID.GameSettingsDropdown_LauncherSettings);
             _uninstall.Header = Localization.Get(LocalizationID.GameSettingsDropdown_Uninstall);
-        }
-
-        private static MainWindow MainWindow()
-        {
-            IClassicDesktopStyleApplicationLifetime? appLifetime = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
-            return appLifetime?.MainWindow as MainWindow;
         }
     }
 }

@@ -1,11 +1,12 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using System.Linq;
+
+using GameLauncher.Models;
 
 namespace GameLauncher.Controls
 {
@@ -96,15 +97,7 @@ namespace GameLauncher.Controls
                 listElement.IsSelected = listElement == this;
             }
 
-            IClassicDesktopStyleApplicationLifetime? appLifetime = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
-            if (appLifetime != null)
-            {
-                MainWindow? mainWindow = appLifetime.MainWindow as MainWindow;
-                if (mainWindow != null)
-                {
-                    mainWindow.gameFunctions.SelectCategory(Category);
-                }
-            }
+            Utility.MainWindow?.gameFunctions.SelectCategory(Category);
         }
     }
 }

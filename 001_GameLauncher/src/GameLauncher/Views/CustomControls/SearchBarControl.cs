@@ -1,11 +1,12 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Controls.Shapes;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using GameLauncherCore;
+
+using GameLauncher.Models;
 
 namespace GameLauncher.Controls
 {
@@ -68,15 +69,7 @@ namespace GameLauncher.Controls
 
         private void SearchField_TextChanged(object sender, TextChangedEventArgs e)
         {
-            IClassicDesktopStyleApplicationLifetime? appLifetime = Avalonia.Application.Current?.ApplicationLifetime as IClassicDesktopStyleApplicationLifetime;
-            if (appLifetime != null)
-            {
-                MainWindow? mainWindow = appLifetime.MainWindow as MainWindow;
-                if (mainWindow != null)
-                {
-                    mainWindow.gameFunctions.SearchFieldTextChanged(searchField.Text ?? "");
-                }
-            }
+            Utility.MainWindow?.gameFunctions.SearchFieldTextChanged(searchField.Text ?? "");
         }
     }
 }
