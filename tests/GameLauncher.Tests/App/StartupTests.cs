@@ -1,9 +1,11 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using GameLauncher.Controls;
 using GameLauncher.Dialogs;
 using GameLauncher.Models;
 using GameLauncher.Models.Game;
+using GameLauncher.Models.Window;
 using GameLauncherCore;
 using Newtonsoft.Json;
 
@@ -82,5 +84,28 @@ public class StartupTests
         dialog.Close();
         LauncherWindow.WaitFor(() => launcher.Dialog is MessageBox next && next != dialog);
         Assert.Contains("No available games", ((MessageBox)launcher.Dialog).Text.Text);
+    }
+
+    [AvaloniaFact]
+    public void TheWindowTakesTheSavedResolutionMinimisesAndSavesWhenClosed()
+    {
+        using var launcher = new LauncherWindow();
+        SettingsManager.Settings.CurrentResolution = 1;
+        SettingsManager.SaveSettings();
+        launcher.PutGames(LauncherWindow.Game(1, "Alpha", "AlphaGame"));
+        var window = launcher.Open();
+        WindowResolution.SetResolutionByIndex(SettingsManager.Settings.CurrentResolution);
+        LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);
+        Assert.Equal(1280, window.Width);
+
+        window.ButtonMinimize.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.Equal(WindowState.Minimized, window.WindowState);
+
+        SettingsManager.Settings.OnAppLaunchAction = 2;
+        GameFunctions.CurrentGame.IsFavorite = true;
+        window.ButtonClose_Button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        Assert.False(window.IsVisible);
+        Assert.Contains("\"OnAppLaunchAction\": 2", File.ReadAllText(Path.Combine(LauncherStorage.SettingsDirectory, "settings.json")));
+        Assert.True(SettingsManager.LoadGamesInfo().Single().IsFavorite);
     }
 }
