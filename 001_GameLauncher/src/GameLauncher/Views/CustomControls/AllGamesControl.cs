@@ -24,7 +24,6 @@ namespace GameLauncher.Controls
 
         private readonly Border pill;
         private bool isSelected;
-        private bool isPointerOver;
 
         public bool IsSelected
         {
@@ -64,14 +63,12 @@ namespace GameLauncher.Controls
             Content = pill;
             UpdateLook();
 
-            PointerEntered += (s, e) => { isPointerOver = true; UpdateLook(); };
-            PointerExited += (s, e) => { isPointerOver = false; UpdateLook(); };
             PointerPressed += AllGamesControl_PointerPressed;
         }
 
         private void UpdateLook()
         {
-            pill.Background = new ImmutableSolidColorBrush(isSelected ? 0xFF0085FF : isPointerOver ? 0x40FFFFFFu : 0x26FFFFFFu);
+            pill.Background = new ImmutableSolidColorBrush(isSelected ? 0xFF0085FF : 0x26FFFFFFu);
         }
 
         private void AllGamesControl_PointerPressed(object sender, PointerPressedEventArgs e)

@@ -111,8 +111,6 @@ namespace GameLauncher.Controls
                 }
             };
 
-            PointerEntered += (s, e) => frame.BorderBrush = new ImmutableSolidColorBrush(0xFF0085FF);
-            PointerExited += (s, e) => frame.BorderBrush = new ImmutableSolidColorBrush(0x00FFFFFF);
             PointerPressed += GameCoverControl_PointerPressed;
         }
 

@@ -18,7 +18,6 @@ namespace GameLauncher.Controls
         private readonly Image icon;
         private string imageURL;
         private bool isSelected;
-        private bool isPointerOver;
 
         public bool IsSelected
         {
@@ -65,14 +64,12 @@ namespace GameLauncher.Controls
             Content = frame;
             UpdateLook();
 
-            PointerEntered += (s, e) => { isPointerOver = true; UpdateLook(); };
-            PointerExited += (s, e) => { isPointerOver = false; UpdateLook(); };
             PointerPressed += GameIconControl_PointerPressed;
         }
 
         private void UpdateLook()
         {
-            frame.BorderBrush = new ImmutableSolidColorBrush(isSelected ? 0xFF0085FF : isPointerOver ? 0x66FFFFFFu : 0x00FFFFFFu);
+            frame.BorderBrush = new ImmutableSolidColorBrush(isSelected ? 0xFF0085FF : 0x00FFFFFFu);
         }
 
         private async void LoadIcon(string url)

@@ -19,7 +19,6 @@ namespace GameLauncher.Controls
         private readonly TextBlock label;
         private readonly TextBlock count;
         private bool isSelected;
-        private bool isPointerOver;
 
         public string LabelContent
         {
@@ -73,14 +72,12 @@ namespace GameLauncher.Controls
             Content = row;
             UpdateLook();
 
-            PointerEntered += (s, e) => { isPointerOver = true; UpdateLook(); };
-            PointerExited += (s, e) => { isPointerOver = false; UpdateLook(); };
             PointerPressed += ListElementControl_PointerPressed;
         }
 
         private void UpdateLook()
         {
-            row.Background = new ImmutableSolidColorBrush(isSelected ? 0xFF0085FF : isPointerOver ? 0x1AFFFFFFu : 0x00FFFFFFu);
+            row.Background = new ImmutableSolidColorBrush(isSelected ? 0xFF0085FF : 0x00FFFFFFu);
             label.FontWeight = isSelected ? FontWeight.Bold : FontWeight.Normal;
             count.Foreground = new ImmutableSolidColorBrush(isSelected ? 0xFFFFFFFF : 0xFFAFAFAF);
         }
