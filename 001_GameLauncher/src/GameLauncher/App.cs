@@ -22,7 +22,9 @@ public class App : Application
         {
             MainWindow window = new MainWindow();
             if (window.PlatformImpl == null)
+            {
                 Environment.Exit(0); // Closed from its constructor: another launcher already runs.
+            }
             desktop.MainWindow = window;
             WindowResolution.SetResolutionByIndex(SettingsManager.Settings.CurrentResolution);
         }

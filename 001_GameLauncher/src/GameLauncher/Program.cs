@@ -15,7 +15,9 @@ public static class Program
 
         string host = Environment.GetEnvironmentVariable("GAMELAUNCHER_HOST_URL");
         if (!string.IsNullOrEmpty(host))
+        {
             LauncherConfig.HOST_URL = host.EndsWith("/") ? host : host + "/";
+        }
         HostMirrors.Set(LauncherConfig.HOST_URL);
 
         BuildAvaloniaApp().StartWithClassicDesktopLifetime(args);

@@ -18,7 +18,6 @@ public enum MsgBoxIcon
     Error
 }
 
-// A small dialog with a text and an OK button: modal over its owner, on its own when there is none.
 public class MessageBox : Window
 {
     public TextBlock Text { get; }
@@ -72,7 +71,9 @@ public class MessageBox : Window
     {
         MessageBox box = new(text, title, icon);
         if (owner != null && owner.IsVisible)
+        {
             return box.ShowDialog(owner);
+        }
         box.WindowStartupLocation = WindowStartupLocation.CenterScreen;
         TaskCompletionSource closed = new();
         box.Closed += (_, _) => closed.TrySetResult();

@@ -22,13 +22,19 @@ namespace GameLauncher.Models
         public static void OpenURL(string url)
         {
             if (string.IsNullOrEmpty(url))
+            {
                 return;
+            }
             try
             {
                 if (OperatingSystem.IsWindows())
+                {
                     Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+                }
                 else
+                {
                     Process.Start(new ProcessStartInfo(OperatingSystem.IsMacOS() ? "open" : "xdg-open") { ArgumentList = { url }, UseShellExecute = false });
+                }
             }
             catch (Exception e)
             {
@@ -45,10 +51,16 @@ namespace GameLauncher.Models
                 {
                     return await http.GetStringAsync(url);
                 }
-                catch (Exception e) when (e is HttpRequestException || e is TaskCanceledException || e is InvalidOperationException || e is UriFormatException)
+                catch (Exception e)
                 {
                     if (e is InvalidOperationException || e is UriFormatException)
+                    {
                         return null;
+                    }
+                    else if (!(e is HttpRequestException || e is TaskCanceledException))
+                    {
+                        throw;
+                    }
                 }
             }
             return null;

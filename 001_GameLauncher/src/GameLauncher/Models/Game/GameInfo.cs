@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 
 namespace GameLauncher.Models.Game
 {
-    // One game of the host's Config/GameList.json, with what the player set for it (kept in games.json).
     public class GameInfo
     {
         public int Id;

@@ -16,14 +16,12 @@ using System.Linq;
 
 namespace GameLauncher.Models.News
 {
-    // One alert of the news file: the banner's text and the address a click on it opens.
     public class NewsAlert
     {
         public string text = "";
         public string interactionURL = "";
     }
 
-    // One news item: the first three are the slideshow's slides, the rest the lower cards.
     public class NewsItem
     {
         public string header = "";
@@ -36,7 +34,6 @@ namespace GameLauncher.Models.News
         public string buttonText = "";
     }
 
-    // The host's News/<RootName>/<language>.json.
     public class NewsContent
     {
         public string MyAccountURL = "";

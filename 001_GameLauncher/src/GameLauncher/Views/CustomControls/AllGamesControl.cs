@@ -4,12 +4,10 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
-
 using GameLauncher.Models;
 
 namespace GameLauncher.Controls
 {
-    // The top bar's "ALL GAMES" pill: opens the library.
     public class AllGamesControl : UserControl
     {
         public TextBlock lbl_ALLGAMES = new TextBlock

@@ -1,6 +1,5 @@
 namespace GameLauncher.Controls
 {
-    // The library's categories; AllGames shows every game.
     public enum Category
     {
         AllGames,

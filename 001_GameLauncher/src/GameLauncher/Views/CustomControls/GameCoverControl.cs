@@ -11,7 +11,6 @@ using GameLauncherCore;
 
 namespace GameLauncher.Controls
 {
-    // A game's cover in the library: picture, title, and the subtitle or, once installed, the installed mark.
     public class GameCoverControl : UserControl
     {
         public GameInfo GameInfo;

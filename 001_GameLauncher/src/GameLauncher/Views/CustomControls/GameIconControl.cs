@@ -9,7 +9,6 @@ using GameLauncher.Models.Game;
 
 namespace GameLauncher.Controls
 {
-    // A favourite game's icon in the top bar, highlighted while its game is selected.
     public class GameIconControl : UserControl
     {
         public GameInfo GameInfo;

@@ -7,7 +7,6 @@ using GameLauncherCore;
 
 namespace GameLauncher.Controls
 {
-    // The button beside Play: a menu of the selected game's actions.
     public class GameSettingsDropdown : UserControl
     {
         private readonly MenuItem _repair;

@@ -5,12 +5,10 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using System.Linq;
-
 using GameLauncher.Models;
 
 namespace GameLauncher.Controls
 {
-    // One row of the library's category list: the category's name and how many games it holds.
     public class ListElementControl : UserControl
     {
         public Category Category { get; set; }

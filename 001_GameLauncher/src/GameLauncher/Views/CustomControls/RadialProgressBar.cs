@@ -5,7 +5,6 @@ using Avalonia.Media;
 
 namespace GameLauncher.Controls
 {
-    // A ring: a dim background track, and an arc from the top, clockwise, for Value percent.
     public class RadialProgressBar : Control
     {
         public static readonly StyledProperty<float> ValueProperty = AvaloniaProperty.Register<RadialProgressBar, float>(nameof(Value));

@@ -3,12 +3,10 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media.Immutable;
 using GameLauncherCore;
-
 using GameLauncher.Models;
 
 namespace GameLauncher.Controls
 {
-    // The library's search field: filters the covers by title and subtitle as the player types.
     public class SearchBarControl : UserControl
     {
         private readonly TextBox searchField;
