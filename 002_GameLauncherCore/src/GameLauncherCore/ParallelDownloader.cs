@@ -109,7 +109,7 @@ namespace GameLauncherCore
             using Stream body = await response.Content.ReadAsStreamAsync(token).ConfigureAwait(false);
             using FileStream file = new FileStream(temp, resumed ? FileMode.Append : FileMode.Create, FileAccess.Write);
             int read;
-            while ((read = await body.ReadAsync(buffer, token).ConfigureAwait(false)) > 0)
+            while ((read = await ReadBodyAsync(body, buffer, token).ConfigureAwait(false)) > 0)
             {
                 await DownloadThrottle.WaitAsync(read, token).ConfigureAwait(false);
                 await file.WriteAsync(buffer.AsMemory(0, read), token).ConfigureAwait(false);
@@ -121,6 +121,19 @@ namespace GameLauncherCore
                 }
             }
             return true;
+        }
+
+        // A response that breaks off part way (the connection dropped) is a failed download, not a failed write.
+        private static async Task<int> ReadBodyAsync(Stream body, byte[] buffer, CancellationToken token)
+        {
+            try
+            {
+                return await body.ReadAsync(buffer, token).ConfigureAwait(false);
+            }
+            catch (IOException e)
+            {
+                throw new HttpRequestException(e.Message, e);
+            }
         }
     }
 }
