@@ -255,6 +255,18 @@ public partial class MainWindow : Window
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     [!Visual.IsVisibleProperty] = new Binding("OverallProgressBarVisible")
                                 },
+                                new RadialProgressBar
+                                {
+                                    Name = "overallProgressBar",
+                                    Width = 120D,
+                                    Height = 120D,
+                                    [!RadialProgressBar.ValueProperty] = new Binding("OverallProgressBar"),
+                                    ArcWidth = 12D,
+                                    ArcBackgroundWidth = 16D,
+                                    Foreground = new ImmutableSolidColorBrush(0xFF11AEF0),
+                                    HorizontalAlignment = HorizontalAlignment.Center,
+                                    [!Visual.IsVisibleProperty] = new Binding("OverallProgressBarVisible")
+                                },
                                 new TextBlock
                                 {
                                     Name = "overallProgressText",
@@ -264,47 +276,36 @@ public partial class MainWindow : Window
                                     Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center
+                                },
+                                new RadialProgressBar
+                                {
+                                    Name = "singleProcessProgressBar_Background",
+                                    [Grid.RowProperty] = 1,
+                                    Width = 100D,
+                                    Height = 100D,
+                                    Value = 100F,
+                                    ArcWidth = 10D,
+                                    ArcBackgroundWidth = 14D,
+                                    Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
+                                    HorizontalAlignment = HorizontalAlignment.Center,
+                                    [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
+                                },
+                                new RadialProgressBar
+                                {
+                                    Name = "singleProcessProgressBar",
+                                    [Grid.RowProperty] = 1,
+                                    Width = 100D,
+                                    Height = 100D,
+                                    [!RadialProgressBar.ValueProperty] = new Binding("SingleProcessProgressBar"),
+                                    ArcWidth = 10D,
+                                    ArcBackgroundWidth = 14D,
+                                    Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
+                                    HorizontalAlignment = HorizontalAlignment.Center,
+                                    [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
                                 }
                             }
                         }
                     }
-                },
-                new RadialProgressBar
-                {
-                    Name = "overallProgressBar",
-                    Width = 120D,
-                    Height = 120D,
-                    [!RadialProgressBar.ValueProperty] = new Binding("OverallProgressBar"),
-                    ArcWidth = 12D,
-                    ArcBackgroundWidth = 16D,
-                    Foreground = new ImmutableSolidColorBrush(0xFF11AEF0),
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                    [!Visual.IsVisibleProperty] = new Binding("OverallProgressBarVisible"),
-                    Margin = new Thickness(-120, 0, 0, 120)
-                },
-                new RadialProgressBar
-                {
-                    Name = "singleProcessProgressBar_Background",
-                    Width = 100D,
-                    Height = 100D,
-                    Value = 100F,
-                    ArcWidth = 10D,
-                    ArcBackgroundWidth = 14D,
-                    Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                    [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
-                },
-                new RadialProgressBar
-                {
-                    Name = "singleProcessProgressBar",
-                    Width = 100D,
-                    Height = 100D,
-                    [!RadialProgressBar.ValueProperty] = new Binding("SingleProcessProgressBar"),
-                    ArcWidth = 10D,
-                    ArcBackgroundWidth = 14D,
-                    Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
-                    HorizontalAlignment = HorizontalAlignment.Center,
-                    [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
                 },
                 new TextBlock
                 {

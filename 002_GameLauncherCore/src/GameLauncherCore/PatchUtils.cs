@@ -42,8 +42,6 @@ namespace GameLauncherCore
         public static bool SingleInstanceCheck()
         {
             string path = Path.Combine(LauncherStorage.DataDirectory, "launcher.lock");
-            if (instanceLock != null && instanceLock.Name == path)
-                return false;
             try
             {
                 instanceLock = new FileStream(path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);

@@ -30,13 +30,13 @@ public class GameActionsTests
         using var launcher = Launcher(out string games);
         launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/level.txt", "level one"));
         var window = launcher.Open();
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
+        WaitForStatus(window, LauncherStatus.requireInstall);
 
         Press(window.playButton);
         LauncherWindow.WaitFor(() => launcher.Dialog is InstallGame);
         Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
 
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
+        WaitForStatus(window, LauncherStatus.play);
         string folder = Path.Combine(games, "AlphaGame");
         Assert.Equal("level one", File.ReadAllText(Path.Combine(folder, "Data", "level.txt")));
         Assert.True(File.Exists(Path.Combine(folder, "App_version.data")));
@@ -65,7 +65,7 @@ public class GameActionsTests
         string folder = Installed(launcher, games, ("Game.sh", Script), ("Data/level.txt", "level one"));
         launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/level.txt", "level one"));
         var window = launcher.Open();
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
+        WaitForStatus(window, LauncherStatus.play);
 
         File.WriteAllText(Path.Combine(folder, "Data", "level.txt"), "damaged");
         Click(MenuItem(window, LocalizationID.GameSettingsDropdown_Repair));
@@ -74,7 +74,7 @@ public class GameActionsTests
         Click(MenuItem(window, LocalizationID.GameSettingsDropdown_Uninstall));
         LauncherWindow.WaitFor(() => launcher.Dialog is UninstallWindow);
         Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.Uninstall_Yes)));
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
+        WaitForStatus(window, LauncherStatus.requireInstall);
         Assert.False(Directory.Exists(folder));
         Assert.False(GameFunctions.CurrentGame.IsInstalled);
     }
@@ -85,7 +85,7 @@ public class GameActionsTests
         using var launcher = Launcher(out string games);
         launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/big.bin", new string('x', 4 << 20)));
         var window = launcher.Open();
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
+        WaitForStatus(window, LauncherStatus.requireInstall);
 
         long rate = DownloadThrottle.BytesPerSecond;
         DownloadThrottle.BytesPerSecond = 64 * 1024;
@@ -96,7 +96,7 @@ public class GameActionsTests
             Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate);
 
-            Press(window.playButton);
+            LauncherWindow.ClickAt(window.playButton);
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.failed && !window.patcherFunctions.Patcher.IsRunning);
         }
         finally
@@ -106,7 +106,7 @@ public class GameActionsTests
         Assert.Equal("Retry", window.ViewModel.PlayButtonText);
         Assert.False(GameFunctions.CurrentGame.IsInstalled);
 
-        Press(window.playButton);
+        LauncherWindow.ClickAt(window.playButton);
         LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
     }
 
@@ -117,7 +117,7 @@ public class GameActionsTests
         string folder = Installed(launcher, games, ("Game.sh", Script));
         launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script));
         var window = launcher.Open();
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
+        WaitForStatus(window, LauncherStatus.play);
 
         Click(MenuItem(window, LocalizationID.GameSettingsDropdown_GameSettings));
         LauncherWindow.WaitFor(() => launcher.Dialog is GameSettings);
@@ -136,8 +136,9 @@ public class GameActionsTests
 
         // What was set holds after a restart, which reads it back from games.json.
         window.Close();
+        LauncherWindow.NewProcess();
         window = launcher.Open();
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
+        WaitForStatus(window, LauncherStatus.play);
         string args = Path.Combine(folder, "args.txt");
         Press(window.playButton);
         LauncherWindow.WaitFor(() => File.Exists(args) && File.ReadAllText(args).Length > 0);
@@ -165,10 +166,10 @@ public class GameActionsTests
         try
         {
             var window = launcher.Open();
-            LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
+            WaitForStatus(window, LauncherStatus.requireInstall);
 
             window.LocateTheGame();
-            LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play);
+            WaitForStatus(window, LauncherStatus.play);
         }
         finally
         {
@@ -184,7 +185,7 @@ public class GameActionsTests
     {
         using var launcher = Launcher(out _);
         var window = launcher.Open();
-        LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.requireInstall);
+        WaitForStatus(window, LauncherStatus.requireInstall);
 
         Click(MenuItem(window, LocalizationID.GameSettingsDropdown_LauncherSettings));
         LauncherWindow.WaitFor(() => launcher.Dialog is SettingsWindow);
@@ -204,7 +205,7 @@ public class GameActionsTests
         }
     }
 
-    // A launcher whose host lists one game (Alpha, folder AlphaGame) and whose settings install into a temporary folder.
+    // A launcher whose host lists one game (Alpha, folder AlphaGame) with its news, and whose settings install into a temporary folder.
     private static LauncherWindow Launcher(out string games, string defaultArgs = "")
     {
         var launcher = new LauncherWindow();
@@ -215,6 +216,7 @@ public class GameActionsTests
         var game = LauncherWindow.Game(1, "Alpha", "AlphaGame");
         game["DefaultLaunchArgs"] = defaultArgs;
         launcher.PutGames(game);
+        launcher.Host.Put("News/AlphaGame/en_US.json", "{}");
         return launcher;
     }
 
@@ -239,6 +241,10 @@ public class GameActionsTests
         (JObject)JArray.Parse(File.ReadAllText(Path.Combine(LauncherStorage.SettingsDirectory, "games.json")))[0];
 
     private static LauncherStatus Status(MainWindow window) => window.patcherFunctions.CurrentLauncherStatus;
+
+    // The status once the launcher's start-up check and the game's own check or patch have ended (play is also the status before any).
+    private static void WaitForStatus(MainWindow window, LauncherStatus status) =>
+        LauncherWindow.WaitFor(() => Status(window) == status && window.patcherFunctions.Patcher is { IsRunning: false, Result: not PatchResult.Failed });
 
     private static IEnumerable<Button> Buttons(Window dialog) => dialog.GetLogicalDescendants().OfType<Button>();
 

@@ -1,9 +1,14 @@
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.Input;
 using Avalonia.Threading;
+using Avalonia.VisualTree;
+using GameLauncher.Models;
 using GameLauncher.Models.Game;
 using GameLauncher.Models.Patcher;
 using GameLauncherCore;
@@ -22,6 +27,7 @@ public sealed class LauncherWindow : IDisposable
     public LauncherWindow()
     {
         LauncherStorage.Initialize(Folder);
+        NewProcess();
         LauncherConfig.HOST_URL = Host.Url;
         HostMirrors.Set(Host.Url);
         GameFunctions.CurrentGame = null;
@@ -67,6 +73,27 @@ public sealed class LauncherWindow : IDisposable
         ((ClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime).MainWindow = Window;
         Window.Show();
         return Window;
+    }
+
+    // What a new launcher process starts with: no settings read yet, and no lock held on a launcher folder.
+    public static void NewProcess()
+    {
+        typeof(SettingsManager).GetField("settings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        (typeof(PatchUtils).GetField("instanceLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) as FileStream)?.Dispose();
+    }
+
+    // A left click as the user makes it: at the control's centre, which must lie inside the window and be found there.
+    public static void ClickAt(Control control)
+    {
+        var window = (Window)control.GetVisualRoot();
+        AvaloniaHeadlessPlatform.ForceRenderTimerTick(); // hit tests see the window as last rendered
+        Point point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window).Value;
+        Assert.True(new Rect(window.ClientSize).Contains(point), $"{control.Name} lies outside the window, at {point}");
+        Assert.True(window.InputHitTest(point) is Visual hit && (hit == control || control.IsVisualAncestorOf(hit)),
+            $"{control.Name} is covered at {point} by {window.InputHitTest(point)}");
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
+        Dispatcher.UIThread.RunJobs();
     }
 
     // Runs the UI thread's work until the condition holds.

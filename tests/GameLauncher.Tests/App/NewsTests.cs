@@ -54,6 +54,7 @@ public class NewsTests
     {
         int interval = LauncherConfig.SlideShowInterval;
         LauncherConfig.SlideShowInterval = 1;
+        string path = Environment.GetEnvironmentVariable("PATH");
         try
         {
             using var launcher = new LauncherWindow();
@@ -77,6 +78,16 @@ public class NewsTests
                 (PatcherFunctions.MY_ACCOUNT_URL, PatcherFunctions.WEBPAGE_URL, PatcherFunctions.PATCH_NOTES_URL, PatcherFunctions.REPORT_BUG_URL));
             LauncherWindow.WaitFor(() => File.Exists(KeptFile("AlphaGame")));
 
+            // Read more, clicked on the slide, opens its address with the desktop's handler (here one that notes it).
+            string opened = Path.Combine(launcher.Folder, "opened.txt");
+            string handler = Path.Combine(launcher.Folder, "xdg-open");
+            File.WriteAllText(handler, $"#!/bin/sh\necho \"$1\" > '{opened}'\n");
+            File.SetUnixFileMode(handler, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", launcher.Folder + ":" + path);
+            LauncherWindow.ClickAt(slideshow.News_Button);
+            LauncherWindow.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
+            Assert.Equal("http://127.0.0.1/One", File.ReadAllText(opened).Trim());
+
             // The next slide after the interval.
             Assert.True(RunUntil(() => slideshow.ViewModel.News_Title == "Two", 5));
             Assert.Equal("http://127.0.0.1/Two", PatcherFunctions.NEWS_CURRENT_URL);
@@ -99,6 +110,7 @@ public class NewsTests
         finally
         {
             LauncherConfig.SlideShowInterval = interval;
+            Environment.SetEnvironmentVariable("PATH", path);
         }
     }
 

@@ -21,13 +21,19 @@ public class StartupTests
         SettingsManager.SaveSettings();
         launcher.PutGames(LauncherWindow.Game(1, "Alpha", "AlphaGame"));
 
-        var window = launcher.Open();
-        LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);
+        try
+        {
+            var window = launcher.Open();
+            LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);
 
-        Assert.Equal("Mi cuenta", window.TopButton_MyAccount.Text);
-        Assert.Equal("TODOS LOS JUEGOS", window.AllGamesControl.lbl_ALLGAMES.Text);
-        Assert.Equal("1.0.0", window.ViewModel.LauncherVersionText);
-        Localization.SetLanguage("en_US");
+            Assert.Equal("Mi cuenta", window.TopButton_MyAccount.Text);
+            Assert.Equal("TODOS LOS JUEGOS", window.AllGamesControl.lbl_ALLGAMES.Text);
+            Assert.Equal("1.0.0", window.ViewModel.LauncherVersionText);
+        }
+        finally
+        {
+            Localization.SetLanguage("en_US");
+        }
     }
 
     [AvaloniaFact]

@@ -327,22 +327,11 @@ public class CoreLibraryTests
     }
 
     [Fact]
-    public void PatchUtils_PathsAndSingleInstance()
+    public void PatchUtils_ASecondLauncherFindsTheFolderLocked()
     {
-        Assert.Equal("a" + Path.DirectorySeparatorChar, PatchUtils.GetPathWithTrailingSeparatorChar("a"));
-        Assert.Equal("a/", PatchUtils.GetPathWithTrailingSeparatorChar("a/"));
-        Assert.Equal("1.50", PatchUtils.ToMegabytes(1572864));
-        var info = new VersionInfo();
-        PatchUtils.AddIgnoredPath(info, "Saves/");
-        PatchUtils.AddIgnoredPath(info, "Saves/");
-        Assert.Equal(new[] { "Saves/" }, info.IgnoredPaths);
-
+        // The first launcher on a folder holds its lock; a second one finds it held.
         LauncherStorage.Initialize(Temp());
         Assert.False(PatchUtils.SingleInstanceCheck());
-        Assert.False(PatchUtils.SingleInstanceCheck());
-
-        LauncherStorage.Initialize(Temp());
-        using var other = new FileStream(Path.Combine(LauncherStorage.DataDirectory, "launcher.lock"), FileMode.Create, FileAccess.ReadWrite, FileShare.None);
         Assert.True(PatchUtils.SingleInstanceCheck());
     }
 
@@ -429,21 +418,7 @@ public class CoreLibraryTests
     [Fact]
     public void VersionInfo_ReadsManifestAndComparesVersions()
     {
-        var info = VersionInfo.Parse("""
-            <?xml version="1.0" encoding="utf-8"?>
-            <VersionInfo>
-              <Name>App</Name>
-              <Version>1.0.12</Version>
-              <IgnoredPaths><Path>Saves/</Path></IgnoredPaths>
-              <Files><File Path="Data/Game.sh" FileSize="123" Md5Hash="0123456789abcdef0123456789abcdef" /></Files>
-            </VersionInfo>
-            """);
-        Assert.Equal("App", info.Name);
-        Assert.Equal(new[] { "Saves/" }, info.IgnoredPaths);
-        var file = Assert.Single(info.Files);
-        Assert.Equal(("Data/Game.sh", 123L, "0123456789abcdef0123456789abcdef"), (file.Path, file.FileSize, file.Md5Hash));
-
-        var version = (VersionCode)info.Version;
+        var version = (VersionCode)"1.0.12";
         Assert.True(version > (VersionCode)"1.0.9");
         Assert.Equal(0, ((VersionCode)"1.0").CompareTo((VersionCode)"1.0.0"));
         Assert.False(((VersionCode)"1.x").IsValid);

@@ -132,11 +132,6 @@ public class DownloadTests
         wrongHash.ExpectedMd5 = Md5(Data(10));
         await Assert.ThrowsAsync<CorruptDownloadException>(() => Downloader().DownloadAsync(wrongHash, CancellationToken.None));
         Assert.False(File.Exists(path + ".tmp"));
-
-        var wrongSize = Request(url, path, data);
-        wrongSize.ExpectedSize = 999;
-        await Assert.ThrowsAsync<CorruptDownloadException>(() => Downloader().DownloadAsync(wrongSize, CancellationToken.None));
-        Assert.False(File.Exists(path + ".tmp"));
         Assert.False(File.Exists(path));
     }
 

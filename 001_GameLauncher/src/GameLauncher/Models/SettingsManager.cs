@@ -17,11 +17,9 @@ namespace GameLauncher.Models
         public string CustomInstallFolder = "";
     }
 
-    // settings.json and games.json in LauncherStorage.SettingsDirectory; the settings follow that folder.
     public static class SettingsManager
     {
         private static LauncherSettings settings;
-        private static string settingsPath;
 
         private static string SettingsPath => Path.Combine(LauncherStorage.SettingsDirectory, "settings.json");
         private static string GamesPath => Path.Combine(LauncherStorage.SettingsDirectory, "games.json");
@@ -30,10 +28,9 @@ namespace GameLauncher.Models
         {
             get
             {
-                if (settings == null || settingsPath != SettingsPath)
+                if (settings == null)
                 {
-                    settingsPath = SettingsPath;
-                    settings = Read<LauncherSettings>(settingsPath) ?? new LauncherSettings();
+                    settings = Read<LauncherSettings>(SettingsPath) ?? new LauncherSettings();
                 }
                 return settings;
             }
@@ -51,7 +48,7 @@ namespace GameLauncher.Models
             {
                 return File.Exists(path) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(path)) : null;
             }
-            catch (Exception e) when (e is JsonException || e is IOException || e is UnauthorizedAccessException)
+            catch (Exception)
             {
                 return null;
             }
@@ -59,12 +56,7 @@ namespace GameLauncher.Models
 
         private static void Write(string path, object value)
         {
-            try
-            {
-                File.WriteAllText(path + ".tmp", JsonConvert.SerializeObject(value, Formatting.Indented));
-                File.Move(path + ".tmp", path, true);
-            }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException) { }
+            File.WriteAllText(path, JsonConvert.SerializeObject(value, Formatting.Indented));
         }
     }
 }

@@ -1,8 +1,8 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Layout;
 using Avalonia.Media;
+using GameLauncher.Models;
 using GameLauncher.Models.Game;
 using GameLauncherCore;
 using System;
@@ -113,10 +113,6 @@ public class GameSettings : Window
         gameInfo.UseAdditionalLaunchArgs = _useAdditionalArgs.IsChecked ?? false;
         gameInfo.AdditionalLaunchArgs = _additionalArgs.Text ?? "";
 
-        if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop
-            && desktop.MainWindow is MainWindow main)
-        {
-            main.gameFunctions.SaveGamesInfo();
-        }
+        Utility.MainWindow?.gameFunctions.SaveGamesInfo();
     }
 }

@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Layout;
 using Avalonia.Media;
 using GameLauncher.Models;
@@ -131,18 +130,9 @@ public class InstallGame : Window
         // As GameFunctions.OnSelectGameChanged reads it back: the default folder keeps its environment subfolder.
         string basePath = Path.Combine(Directory.GetCurrentDirectory(), LauncherConfig.MAINAPP_SUBDIRECTORY, _gameInfo.RootName);
         _gameInfo.InstallPath = Path.Combine(_installFolder, _gameInfo.RootName);
+        PatcherFunctions.mainAppDirectory = _gameInfo.InstallPath == basePath ? _gameInfo.DefaultInstallPath : _gameInfo.InstallPath;
 
-        if (_gameInfo.InstallPath == basePath)
-        {
-            PatcherFunctions.mainAppDirectory = Path.Combine(PatcherFunctions.launcherDirectory, LauncherConfig.MAINAPP_SUBDIRECTORY, _gameInfo.RootName, PatcherFunctions.CurrentSelectedEnvironment);
-        }
-        else
-        {
-            PatcherFunctions.mainAppDirectory = _gameInfo.InstallPath;
-        }
-
-        if (Avalonia.Application.Current?.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop
-            && desktop.MainWindow is MainWindow main)
+        if (Utility.MainWindow is MainWindow main)
         {
             main.gameFunctions.SaveGamesInfo();
             main.patcherFunctions.StartMainAppPatch(false);

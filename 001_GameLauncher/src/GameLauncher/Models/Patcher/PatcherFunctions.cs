@@ -806,7 +806,7 @@ namespace GameLauncher.Models.Patcher
         {
             if (GameFunctions.CurrentGame == null) return;
 
-            string folder1 = Path.Combine(GameFunctions.CurrentGame.InstallPath, PatcherFunctions.CurrentSelectedEnvironment);
+            string folder1 = PatcherFunctions.mainAppDirectory;
             string folder2 = Path.Combine(Directory.GetCurrentDirectory(), LauncherConfig.MAINAPP_SUBDIRECTORY, GameFunctions.CurrentGame.RootName, PatcherFunctions.CurrentSelectedEnvironment);
             string folder3 = Directory.GetCurrentDirectory();
 
