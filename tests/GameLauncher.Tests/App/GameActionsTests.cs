@@ -94,7 +94,8 @@ public class GameActionsTests
             Press(window.playButton);
             LauncherWindow.WaitFor(() => launcher.Dialog is InstallGame);
             Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
-            LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate);
+            // The rings are up and the small file is down: the play area holds still while the big file downloads.
+            LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate && window.ViewModel.SingleProcessProgressBarVisible && window.ViewModel.FilesDownloadedCountVisible);
 
             LauncherWindow.ClickAt(window.playButton);
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.failed && !window.patcherFunctions.Patcher.IsRunning);

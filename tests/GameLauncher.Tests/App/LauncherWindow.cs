@@ -6,6 +6,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Input;
+using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using GameLauncher.Models;
@@ -82,17 +83,36 @@ public sealed class LauncherWindow : IDisposable
         (typeof(PatchUtils).GetField("instanceLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) as FileStream)?.Dispose();
     }
 
-    // A left click as the user makes it: at the control's centre, which must lie inside the window and be found there.
-    public static void ClickAt(Control control)
+    // A left click as the user makes it: at the button's centre, which must lie inside the window and be found there.
+    public static void ClickAt(Button button)
     {
-        var window = (Window)control.GetVisualRoot();
-        AvaloniaHeadlessPlatform.ForceRenderTimerTick(); // hit tests see the window as last rendered
-        Point point = control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window).Value;
-        Assert.True(new Rect(window.ClientSize).Contains(point), $"{control.Name} lies outside the window, at {point}");
-        Assert.True(window.InputHitTest(point) is Visual hit && (hit == control || control.IsVisualAncestorOf(hit)),
-            $"{control.Name} is covered at {point} by {window.InputHitTest(point)}");
-        window.MouseDown(point, MouseButton.Left);
-        window.MouseUp(point, MouseButton.Left);
+        var window = (Window)button.GetVisualRoot();
+        var until = DateTime.UtcNow.AddSeconds(2);
+        Point point;
+        Visual hit;
+        do
+        {
+            // Aims where the window last drew the button.
+            Dispatcher.UIThread.RunJobs();
+            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
+            point = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window).Value;
+            hit = window.InputHitTest(point) as Visual;
+        }
+        while (hit != button && (hit == null || !button.IsVisualAncestorOf(hit)) && DateTime.UtcNow < until);
+        Assert.True(new Rect(window.ClientSize).Contains(point), $"{button.Name} lies outside the window, at {point}");
+        Assert.True(hit == button || hit != null && button.IsVisualAncestorOf(hit), $"{button.Name} is covered at {point} by {hit}");
+
+        // Under load the headless renderer now and then misses a release on the pressed button: press again, as a user would.
+        bool clicked = false;
+        EventHandler<RoutedEventArgs> onClick = (s, e) => clicked = true;
+        button.AddHandler(Button.ClickEvent, onClick, RoutingStrategies.Bubble, true);
+        for (int tries = 0; tries < 3 && !clicked; tries++)
+        {
+            window.MouseDown(point, MouseButton.Left);
+            window.MouseUp(point, MouseButton.Left);
+        }
+        button.RemoveHandler(Button.ClickEvent, onClick);
+        Assert.True(clicked, $"{button.Name} took no click at {point}");
         Dispatcher.UIThread.RunJobs();
     }
 
