@@ -276,34 +276,38 @@ public partial class MainWindow : Window
                                     Foreground = new ImmutableSolidColorBrush(0xFFFFFFFF),
                                     HorizontalAlignment = HorizontalAlignment.Center,
                                     VerticalAlignment = VerticalAlignment.Center
-                                },
-                                new RadialProgressBar
-                                {
-                                    Name = "singleProcessProgressBar_Background",
-                                    [Grid.RowProperty] = 1,
-                                    Width = 100D,
-                                    Height = 100D,
-                                    Value = 100F,
-                                    ArcWidth = 10D,
-                                    ArcBackgroundWidth = 14D,
-                                    Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
-                                    HorizontalAlignment = HorizontalAlignment.Center,
-                                    [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
-                                },
-                                new RadialProgressBar
-                                {
-                                    Name = "singleProcessProgressBar",
-                                    [Grid.RowProperty] = 1,
-                                    Width = 100D,
-                                    Height = 100D,
-                                    [!RadialProgressBar.ValueProperty] = new Binding("SingleProcessProgressBar"),
-                                    ArcWidth = 10D,
-                                    ArcBackgroundWidth = 14D,
-                                    Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
-                                    HorizontalAlignment = HorizontalAlignment.Center,
-                                    [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
                                 }
                             }
+                        }
+                    }
+                },
+                new Grid
+                {
+                    Children =
+                    {
+                        new RadialProgressBar
+                        {
+                            Name = "singleProcessProgressBar_Background",
+                            Width = 100D,
+                            Height = 100D,
+                            Value = 100F,
+                            ArcWidth = 10D,
+                            ArcBackgroundWidth = 14D,
+                            Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
+                            HorizontalAlignment = HorizontalAlignment.Center,
+                            [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
+                        },
+                        new RadialProgressBar
+                        {
+                            Name = "singleProcessProgressBar",
+                            Width = 100D,
+                            Height = 100D,
+                            [!RadialProgressBar.ValueProperty] = new Binding("SingleProcessProgressBar"),
+                            ArcWidth = 10D,
+                            ArcBackgroundWidth = 14D,
+                            Foreground = new ImmutableSolidColorBrush(0xFFFF4900),
+                            HorizontalAlignment = HorizontalAlignment.Center,
+                            [!Visual.IsVisibleProperty] = new Binding("SingleProcessProgressBarVisible")
                         }
                     }
                 },

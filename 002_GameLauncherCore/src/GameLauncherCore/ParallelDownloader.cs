@@ -54,6 +54,9 @@ namespace GameLauncherCore
                 if (last == null)
                     throw new PermanentPatchDownloadException(request.Url + " does not exist on the server",
                                                               PatchFailReason.FileDoesNotExistOnServer);
+                // A response that broke off part way (the connection dropped) is a failed download, not a failed write.
+                if (last is HttpIOException)
+                    throw new HttpRequestException(last.Message, last);
                 ExceptionDispatchInfo.Throw(last);
             }
 
@@ -109,7 +112,7 @@ namespace GameLauncherCore
             using Stream body = await response.Content.ReadAsStreamAsync(token).ConfigureAwait(false);
             using FileStream file = new FileStream(temp, resumed ? FileMode.Append : FileMode.Create, FileAccess.Write);
             int read;
-            while ((read = await ReadBodyAsync(body, buffer, token).ConfigureAwait(false)) > 0)
+            while ((read = await body.ReadAsync(buffer, token).ConfigureAwait(false)) > 0)
             {
                 await DownloadThrottle.WaitAsync(read, token).ConfigureAwait(false);
                 await file.WriteAsync(buffer.AsMemory(0, read), token).ConfigureAwait(false);
@@ -121,19 +124,6 @@ namespace GameLauncherCore
                 }
             }
             return true;
-        }
-
-        // A response that breaks off part way (the connection dropped) is a failed download, not a failed write.
-        private static async Task<int> ReadBodyAsync(Stream body, byte[] buffer, CancellationToken token)
-        {
-            try
-            {
-                return await body.ReadAsync(buffer, token).ConfigureAwait(false);
-            }
-            catch (IOException e)
-            {
-                throw new HttpRequestException(e.Message, e);
-            }
         }
     }
 }

@@ -94,7 +94,7 @@ public class GameActionsTests
             Press(window.playButton);
             LauncherWindow.WaitFor(() => launcher.Dialog is InstallGame);
             Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
-            // The rings are up and the small file is down: the play area holds still while the big file downloads.
+            // Rings up and the small file down: the button holds still while the big file downloads.
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate && window.ViewModel.SingleProcessProgressBarVisible && window.ViewModel.FilesDownloadedCountVisible);
 
             LauncherWindow.ClickAt(window.playButton);
@@ -243,7 +243,7 @@ public class GameActionsTests
 
     private static LauncherStatus Status(MainWindow window) => window.patcherFunctions.CurrentLauncherStatus;
 
-    // The status once the launcher's start-up check and the game's own check or patch have ended (play is also the status before any).
+    // The status once the start-up checks have ended (play is also the status before any).
     private static void WaitForStatus(MainWindow window, LauncherStatus status) =>
         LauncherWindow.WaitFor(() => Status(window) == status && window.patcherFunctions.Patcher is { IsRunning: false, Result: not PatchResult.Failed });
 

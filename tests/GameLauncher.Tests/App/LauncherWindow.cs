@@ -83,7 +83,7 @@ public sealed class LauncherWindow : IDisposable
         (typeof(PatchUtils).GetField("instanceLock", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) as FileStream)?.Dispose();
     }
 
-    // A left click as the user makes it: at the button's centre, which must lie inside the window and be found there.
+    // A left click as the user makes it: at the button's centre as last drawn, which must lie inside the window and be found there.
     public static void ClickAt(Button button)
     {
         var window = (Window)button.GetVisualRoot();
@@ -92,17 +92,16 @@ public sealed class LauncherWindow : IDisposable
         Visual hit;
         do
         {
-            // Aims where the window last drew the button.
             Dispatcher.UIThread.RunJobs();
             AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-            point = button.TranslatePoint(new Point(button.Bounds.Width / 2, button.Bounds.Height / 2), window).Value;
+            point = button.TranslatePoint(new Rect(button.Bounds.Size).Center, window).Value;
             hit = window.InputHitTest(point) as Visual;
         }
-        while (hit != button && (hit == null || !button.IsVisualAncestorOf(hit)) && DateTime.UtcNow < until);
+        while (hit?.FindAncestorOfType<Button>(true) != button && DateTime.UtcNow < until);
         Assert.True(new Rect(window.ClientSize).Contains(point), $"{button.Name} lies outside the window, at {point}");
-        Assert.True(hit == button || hit != null && button.IsVisualAncestorOf(hit), $"{button.Name} is covered at {point} by {hit}");
+        Assert.True(hit?.FindAncestorOfType<Button>(true) == button, $"{button.Name} is covered at {point} by {hit}");
 
-        // Under load the headless renderer now and then misses a release on the pressed button: press again, as a user would.
+        // The headless renderer now and then misses a release on the pressed button: press again, as a user would.
         bool clicked = false;
         EventHandler<RoutedEventArgs> onClick = (s, e) => clicked = true;
         button.AddHandler(Button.ClickEvent, onClick, RoutingStrategies.Bubble, true);
@@ -113,7 +112,6 @@ public sealed class LauncherWindow : IDisposable
         }
         button.RemoveHandler(Button.ClickEvent, onClick);
         Assert.True(clicked, $"{button.Name} took no click at {point}");
-        Dispatcher.UIThread.RunJobs();
     }
 
     // Runs the UI thread's work until the condition holds.

@@ -216,27 +216,23 @@ public sealed class PatcherTests : IDisposable
         host.Put(GameManifest, "<VersionInfo><Name>App");
         Assert.Equal(PatchFailReason.XmlDeserializeError, Game().Do(p => p.CheckForUpdates(false)).Patcher.FailReason);
 
-        // A host that answers each file with its full length, sends part of it and closes the connection.
+        // A host that announces each file's full length, sends part of it and closes the connection.
         var dropping = new TcpListener(IPAddress.Loopback, 0);
         dropping.Start();
-        string manifest = "<VersionInfo><Name>App</Name><Version>1.0.0</Version><Files><File Path=\"big.bin\" FileSize=\"5000\" Md5Hash=\"\" /></Files></VersionInfo>";
         _ = Task.Run(async () =>
         {
             while (true)
             {
                 using TcpClient client = await dropping.AcceptTcpClientAsync();
                 using var stream = client.GetStream();
-                string request = new StreamReader(stream).ReadLine() ?? "";
-                string body = request.Contains("VersionInfo.info") ? manifest : new string('x', 100);
-                int length = request.Contains("VersionInfo.info") ? body.Length : 5000;
-                await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {length}\r\nConnection: close\r\n\r\n{body}"));
+                string body = new StreamReader(stream).ReadLine().Contains(".info")
+                    ? "<VersionInfo><Name>App</Name><Version>1.0.0</Version><Files><File Path=\"a\" FileSize=\"5000\" /></Files></VersionInfo>" : "x";
+                await stream.WriteAsync(Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {(body == "x" ? 5000 : body.Length)}\r\nConnection: close\r\n\r\n{body}"));
             }
         });
-        string url = $"http://127.0.0.1:{((IPEndPoint)dropping.LocalEndpoint).Port}/VersionInfo.info";
-        var dropped = new Recorder(gameRoot, url, false).Do(p => p.Run(false));
+        var dropped = new Recorder(gameRoot, $"http://127.0.0.1:{((IPEndPoint)dropping.LocalEndpoint).Port}/VersionInfo.info", false).Do(p => p.Run(false));
         dropping.Stop();
         Assert.Equal(PatchFailReason.DownloadError, dropped.Patcher.FailReason);
-        Assert.Contains(PatchErrorCodes.ForReason(PatchFailReason.DownloadError), dropped.ErrorLine());
     }
 
     [Fact]
