@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
@@ -82,7 +83,7 @@ public class NewsTests
             string opened = Path.Combine(launcher.Folder, "opened.txt");
             string handler = Path.Combine(launcher.Folder, "xdg-open");
             File.WriteAllText(handler, $"#!/bin/sh\necho \"$1\" > '{opened}'\n");
-            File.SetUnixFileMode(handler, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Process.Start("chmod", ["+x", handler]).WaitForExit();
             Environment.SetEnvironmentVariable("PATH", launcher.Folder + ":" + path);
             LauncherWindow.ClickAt(slideshow.News_Button);
             LauncherWindow.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
