@@ -6,13 +6,11 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Platform.Storage;
-using GameLauncher.Controls;
 using GameLauncher.Models;
 using GameLauncher.Models.Game;
 using GameLauncher.Models.Patcher;
 using GameLauncher.Views;
 using GameLauncherCore;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameLauncher.Tests.App;
@@ -28,7 +26,7 @@ public class GameActionsTests
     public void InstallDownloadsTheGameAndShowsPlay()
     {
         using var launcher = Launcher(out string games);
-        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/level.txt", "level one"));
+        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Alpha.sh", Script), ("Data/level.txt", "level one"));
         var window = launcher.Open();
         WaitForStatus(window, LauncherStatus.requireInstall);
 
@@ -48,22 +46,22 @@ public class GameActionsTests
     public void AnUpdateDownloadsOnlyTheChangedFile()
     {
         using var launcher = Launcher(out string games);
-        string folder = Installed(launcher, games, ("Game.sh", Script), ("Data/level.txt", "level one"));
-        launcher.PutGameVersion("AlphaGame", "1.0.1", ("Game.sh", Script), ("Data/level.txt", "level two"));
+        string folder = Installed(launcher, games, ("Alpha.sh", Script), ("Data/level.txt", "level one"));
+        launcher.PutGameVersion("AlphaGame", "1.0.1", ("Alpha.sh", Script), ("Data/level.txt", "level two"));
         var window = launcher.Open();
 
         LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.play && File.ReadAllText(Path.Combine(folder, "Data", "level.txt")) == "level two");
         string hostFolder = $"App/AlphaGame/{PatcherFunctions.CurrentSelectedEnvironment}/";
         Assert.Equal(1, launcher.Host.Hits(hostFolder + "Data/level.txt"));
-        Assert.Equal(0, launcher.Host.Hits(hostFolder + "Game.sh"));
+        Assert.Equal(0, launcher.Host.Hits(hostFolder + "Alpha.sh"));
     }
 
     [AvaloniaFact]
     public void RepairRestoresADamagedFileAndUninstallRemovesTheGame()
     {
         using var launcher = Launcher(out string games);
-        string folder = Installed(launcher, games, ("Game.sh", Script), ("Data/level.txt", "level one"));
-        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/level.txt", "level one"));
+        string folder = Installed(launcher, games, ("Alpha.sh", Script), ("Data/level.txt", "level one"));
+        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Alpha.sh", Script), ("Data/level.txt", "level one"));
         var window = launcher.Open();
         WaitForStatus(window, LauncherStatus.play);
 
@@ -83,7 +81,7 @@ public class GameActionsTests
     public void CancelDuringADownloadStopsItAndOffersRetry()
     {
         using var launcher = Launcher(out string games);
-        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script), ("Data/big.bin", new string('x', 4 << 20)));
+        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Alpha.sh", Script), ("Data/big.bin", new string('x', 4 << 20)));
         var window = launcher.Open();
         WaitForStatus(window, LauncherStatus.requireInstall);
 
@@ -94,8 +92,8 @@ public class GameActionsTests
             Press(window.playButton);
             LauncherWindow.WaitFor(() => launcher.Dialog is InstallGame);
             Click(Buttons(launcher.Dialog).Single(b => (string)b.Content == Localization.Get(LocalizationID.MainUI_MainButtonState_Install)));
-            // Rings up and the small file down: the button holds still while the big file downloads.
-            LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate && window.ViewModel.SingleProcessProgressBarVisible && window.ViewModel.FilesDownloadedCountVisible);
+            // Rings up and past 0%, at which the file ring hides: the button holds still while the big file downloads.
+            LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.downloadingUpdate && window.ViewModel.SingleProcessProgressBar > 0 && window.ViewModel.FilesDownloadedCountVisible);
 
             LauncherWindow.ClickAt(window.playButton);
             LauncherWindow.WaitFor(() => Status(window) == LauncherStatus.failed && !window.patcherFunctions.Patcher.IsRunning);
@@ -115,8 +113,8 @@ public class GameActionsTests
     public void GameSettingsAreSavedAndPlayStartsTheGameWithThem()
     {
         using var launcher = Launcher(out string games, defaultArgs: "-fullscreen");
-        string folder = Installed(launcher, games, ("Game.sh", Script));
-        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script));
+        string folder = Installed(launcher, games, ("Alpha.sh", Script));
+        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Alpha.sh", Script));
         var window = launcher.Open();
         WaitForStatus(window, LauncherStatus.play);
 
@@ -146,20 +144,20 @@ public class GameActionsTests
         Assert.Equal("-fullscreen -level 2", File.ReadAllText(args).Trim());
         Assert.NotNull(SavedGame()["LastPlayedDate"]?.Value<DateTime?>());
 
-        File.Delete(Path.Combine(folder, "Game.sh"));
+        File.Delete(Path.Combine(folder, "Alpha.sh"));
         Press(window.playButton);
         Assert.Equal(LauncherStatus.failed, Status(window));
-        Assert.Equal(Localization.Get(LocalizationID.E_XDoesNotExist, "Game.sh"), window.ViewModel.StatusText);
+        Assert.Equal(Localization.Get(LocalizationID.E_XDoesNotExist, "Alpha.sh"), window.ViewModel.StatusText);
     }
 
     [AvaloniaFact]
     public void LocatingAnInstalledFolderMakesTheGamePlayable()
     {
         using var launcher = Launcher(out string games);
-        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Game.sh", Script));
+        launcher.PutGameVersion("AlphaGame", "1.0.0", ("Alpha.sh", Script));
         string elsewhere = Path.Combine(launcher.Folder, "Elsewhere");
         Directory.CreateDirectory(elsewhere);
-        File.WriteAllText(Path.Combine(elsewhere, "Game.sh"), Script);
+        File.WriteAllText(Path.Combine(elsewhere, "Alpha.sh"), Script);
         File.WriteAllText(Path.Combine(elsewhere, "App_version.data"), "1.0.0");
 
         FolderPicker.Folder = elsewhere;

@@ -6,7 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Input;
-using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using GameLauncher.Models;
@@ -36,11 +35,12 @@ public sealed class LauncherWindow : IDisposable
         Host.Put("Launcher/VersionInfo.info", Manifest("Launcher", "1.0.0"));
     }
 
-    // A game of the host's list, as GameList.json spells it; change what a test needs.
+    // A game of the host's list, as GameList.json spells it; change what a test needs. No other process has its
+    // executable's name, by which Play finds the game running.
     public static Dictionary<string, object> Game(int id, string title, string rootName) => new()
     {
         ["Id"] = id, ["DisplayTitle"] = title, ["Subtitle"] = title + " subtitle", ["RootName"] = rootName,
-        ["ExecutableName"] = "Game.sh", ["Show"] = true, ["ColorHEX"] = "#3366FF", ["LinkOnly"] = false,
+        ["ExecutableName"] = "Alpha.sh", ["Show"] = true, ["ColorHEX"] = "#3366FF", ["LinkOnly"] = false,
         ["IsMultiplayer"] = false, ["IsMobile"] = false, ["IsWindows"] = true, ["IsMacOS"] = false, ["IsFreeToPlay"] = false,
         ["IsFavorite"] = false
     };
@@ -101,17 +101,8 @@ public sealed class LauncherWindow : IDisposable
         Assert.True(new Rect(window.ClientSize).Contains(point), $"{button.Name} lies outside the window, at {point}");
         Assert.True(hit?.FindAncestorOfType<Button>(true) == button, $"{button.Name} is covered at {point} by {hit}");
 
-        // The headless renderer now and then misses a release on the pressed button: press again, as a user would.
-        bool clicked = false;
-        EventHandler<RoutedEventArgs> onClick = (s, e) => clicked = true;
-        button.AddHandler(Button.ClickEvent, onClick, RoutingStrategies.Bubble, true);
-        for (int tries = 0; tries < 3 && !clicked; tries++)
-        {
-            window.MouseDown(point, MouseButton.Left);
-            window.MouseUp(point, MouseButton.Left);
-        }
-        button.RemoveHandler(Button.ClickEvent, onClick);
-        Assert.True(clicked, $"{button.Name} took no click at {point}");
+        window.MouseDown(point, MouseButton.Left);
+        window.MouseUp(point, MouseButton.Left);
     }
 
     // Runs the UI thread's work until the condition holds.
@@ -135,8 +126,18 @@ public sealed class LauncherWindow : IDisposable
     {
         foreach (var dialog in Window?.OwnedWindows.ToList() ?? new List<Window>())
             dialog.Close();
-        Window?.patcherFunctions.Patcher?.Cancel();
         Window?.Close();
+        // The patch runs end with the test, even one a closed dialog's caller starts: one calling back later would reach the
+        // UI thread of the next test.
+        var runs = new HashSet<GameLauncherPatcher>();
+        int idle = 0;
+        WaitFor(() =>
+        {
+            if (Window?.patcherFunctions.Patcher is { } patcher && runs.Add(patcher))
+                patcher.SetListener(null);
+            runs.ToList().ForEach(run => run.Cancel());
+            return (idle = runs.Any(run => run.IsRunning) ? 0 : idle + 1) > 1;
+        });
         Host.Dispose();
         try { Directory.Delete(Folder, true); } catch (Exception) { }
     }

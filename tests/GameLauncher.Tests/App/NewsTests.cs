@@ -79,16 +79,6 @@ public class NewsTests
                 (PatcherFunctions.MY_ACCOUNT_URL, PatcherFunctions.WEBPAGE_URL, PatcherFunctions.PATCH_NOTES_URL, PatcherFunctions.REPORT_BUG_URL));
             LauncherWindow.WaitFor(() => File.Exists(KeptFile("AlphaGame")));
 
-            // Read more, clicked on the slide, opens its address with the desktop's handler (here one that notes it).
-            string opened = Path.Combine(launcher.Folder, "opened.txt");
-            string handler = Path.Combine(launcher.Folder, "xdg-open");
-            File.WriteAllText(handler, $"#!/bin/sh\necho \"$1\" > '{opened}'\n");
-            Process.Start("chmod", ["+x", handler]).WaitForExit();
-            Environment.SetEnvironmentVariable("PATH", launcher.Folder + ":" + path);
-            LauncherWindow.ClickAt(slideshow.News_Button);
-            LauncherWindow.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
-            Assert.Equal("http://127.0.0.1/One", File.ReadAllText(opened).Trim());
-
             // The next slide after the interval.
             Assert.True(RunUntil(() => slideshow.ViewModel.News_Title == "Two", 5));
             Assert.Equal("http://127.0.0.1/Two", PatcherFunctions.NEWS_CURRENT_URL);
@@ -99,6 +89,16 @@ public class NewsTests
             Assert.Equal("▶", slideshow.SlideShow_Button_Image.Text);
             string paused = slideshow.ViewModel.News_Title;
             Assert.False(RunUntil(() => slideshow.ViewModel.News_Title != paused, 1.5));
+
+            // Read more, clicked on the paused slide, opens its address with the desktop's handler (here one that notes it).
+            string opened = Path.Combine(launcher.Folder, "opened.txt");
+            string handler = Path.Combine(launcher.Folder, "xdg-open");
+            File.WriteAllText(handler, $"#!/bin/sh\necho \"$1\" > '{opened}'\n");
+            Process.Start("chmod", ["+x", handler]).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", launcher.Folder + ":" + path);
+            LauncherWindow.ClickAt(slideshow.News_Button);
+            LauncherWindow.WaitFor(() => File.Exists(opened) && File.ReadAllText(opened).Length > 0);
+            Assert.Equal("http://127.0.0.1/" + paused, File.ReadAllText(opened).Trim());
 
             // A slide's button shows it; play turns on from there.
             Click((Button)slideshow.SlideShow_MiniButtonList.Children[0]);

@@ -7,7 +7,6 @@ using GameLauncher.Models;
 using GameLauncher.Models.Game;
 using GameLauncher.Models.Window;
 using GameLauncherCore;
-using Newtonsoft.Json;
 
 namespace GameLauncher.Tests.App;
 

@@ -585,7 +585,7 @@ namespace GameLauncher.Models.Patcher
                 {
                     if (OperatingSystem.IsLinux() || OperatingSystem.IsMacOS())
                     {
-                        Process.Start(new ProcessStartInfo("chmod") { ArgumentList = { "u+x", file.FullName }, UseShellExecute = false });
+                        Process.Start(new ProcessStartInfo("chmod") { ArgumentList = { "u+x", file.FullName }, UseShellExecute = false })?.WaitForExit();
                     }
                 }
                 catch { }
