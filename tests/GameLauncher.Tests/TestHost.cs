@@ -71,6 +71,11 @@ public sealed class TestHost : IDisposable
                 if (range != null && range.StartsWith("bytes="))
                 {
                     from = int.Parse(range.Substring(6).Split('-')[0]);
+                    if (from >= data.Length)
+                    {
+                        context.Response.StatusCode = 416;
+                        continue;
+                    }
                     context.Response.StatusCode = 206;
                     context.Response.AddHeader("Content-Range", $"bytes {from}-{data.Length - 1}/{data.Length}");
                 }

@@ -389,8 +389,14 @@ namespace GameLauncherCore
 
         private static string Normalize(string path) => path.Replace('\\', '/').TrimStart('/');
 
-        private static string LocalPath(string folder, string path) =>
-            Path.Combine(folder, Normalize(path).Replace('/', Path.DirectorySeparatorChar));
+        // A listed path stays inside its folder: one that leads out of it is no valid file of the manifest.
+        private static string LocalPath(string folder, string path)
+        {
+            string local = Path.GetFullPath(Path.Combine(folder, Normalize(path).Replace('/', Path.DirectorySeparatorChar)));
+            if (!local.StartsWith(PatchUtils.GetPathWithTrailingSeparatorChar(Path.GetFullPath(folder)), StringComparison.Ordinal))
+                throw new PatchFailure(PatchFailReason.FileIsNotValidOnServer, path);
+            return local;
+        }
 
         private void SetStage(PatchStage stage) => listener?.PatchStageChanged(stage);
 

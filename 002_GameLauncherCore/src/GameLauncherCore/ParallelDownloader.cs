@@ -92,6 +92,12 @@ namespace GameLauncherCore
                                                              .ConfigureAwait(false);
             if (response.StatusCode == HttpStatusCode.NotFound)
                 return false;
+            // Nothing lies past the .tmp's end (the file's size was not known): the .tmp is not resumable, so fetch it again.
+            if (kept > 0 && response.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
+            {
+                File.Delete(temp);
+                return await TryDownloadAsync(url, temp, expectedSize, token).ConfigureAwait(false);
+            }
             response.EnsureSuccessStatusCode();
 
             bool resumed = kept > 0 && response.StatusCode == HttpStatusCode.PartialContent;

@@ -144,6 +144,21 @@ public class GameActionsTests
         Assert.Equal("-fullscreen -level 2", File.ReadAllText(args).Trim());
         Assert.NotNull(SavedGame()["LastPlayedDate"]?.Value<DateTime?>());
 
+        // With its files verified at each start, a damaged game starts once it is repaired.
+        File.WriteAllText(Path.Combine(folder, "Alpha.sh"), "#!/bin/sh\necho damaged game > args.txt\n");
+        File.Delete(args);
+        LauncherConfig.VerifyFilesAtAppStart = true;
+        try
+        {
+            Press(window.playButton);
+            LauncherWindow.WaitFor(() => File.Exists(args) && File.ReadAllText(args).Length > 0);
+        }
+        finally
+        {
+            LauncherConfig.VerifyFilesAtAppStart = false;
+        }
+        Assert.Equal("-fullscreen -level 2", File.ReadAllText(args).Trim());
+
         File.Delete(Path.Combine(folder, "Alpha.sh"));
         Press(window.playButton);
         Assert.Equal(LauncherStatus.failed, Status(window));

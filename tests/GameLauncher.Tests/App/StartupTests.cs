@@ -47,6 +47,8 @@ public class StartupTests
         launcher.PutGames(LauncherWindow.Game(1, "Alpha", "AlphaGame"), favourite, hidden);
         SettingsManager.Settings.LastSelectedGameId = 2;
         SettingsManager.SaveSettings();
+        // Saved before the host renamed the game: the host's title is shown.
+        SettingsManager.SaveGamesInfo(new List<GameInfo> { new GameInfo { Id = 1, DisplayTitle = "Alpha's old title", RootName = "AlphaGame", IsFreeToPlay = false, IsMultiplayer = false, IsMacOS = false, IsMobile = false } });
 
         var window = launcher.Open();
         LauncherWindow.WaitFor(() => GameFunctions.CurrentGame != null);

@@ -69,6 +69,12 @@ public class DownloadTests
         Assert.Equal(data, File.ReadAllBytes(path));
         Assert.Equal("resumed", downloader.LastMode);
         Assert.Equal((200_000L, 100_000L), (received, resumed));
+
+        // A whole .tmp of a file whose size is not known: nothing lies past its end, so it is fetched again.
+        File.WriteAllBytes(path + ".tmp", data);
+        await Downloader().DownloadAsync(new DownloadRequest { Url = url, Path = path, ExpectedMd5 = Md5(data) }, CancellationToken.None);
+        Assert.Equal(data, File.ReadAllBytes(path));
+        Assert.False(File.Exists(path + ".tmp"));
     }
 
     [Fact]

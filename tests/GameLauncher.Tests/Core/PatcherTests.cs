@@ -213,6 +213,12 @@ public sealed class PatcherTests : IDisposable
         Assert.Contains(PatchErrorCodes.ForReason(PatchFailReason.FileDoesNotExistOnServer), missingFile.ErrorLine());
         Assert.False(File.Exists(Path.Combine(gameRoot, "App_version.data")));
 
+        // A listed path that leads out of the game's folder: nothing is written there.
+        host.Put("App/Game/outside.txt", "x");
+        host.Put(GameManifest, "<VersionInfo><Name>App</Name><Version>1.0.0</Version><Files><File Path=\"../outside.txt\" FileSize=\"1\" /></Files></VersionInfo>");
+        Assert.Equal(PatchResult.Failed, Game(installed: false).Do(p => p.Run(false)).Patcher.Result);
+        Assert.False(File.Exists(Path.Combine(gameRoot, "..", "outside.txt")));
+
         host.Put(GameManifest, "<VersionInfo><Name>App");
         Assert.Equal(PatchFailReason.XmlDeserializeError, Game().Do(p => p.CheckForUpdates(false)).Patcher.FailReason);
 

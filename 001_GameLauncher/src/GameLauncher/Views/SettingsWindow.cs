@@ -231,7 +231,7 @@ public class SettingsWindow : Window
         SettingsManager.Settings.OnAppLaunchAction = Math.Max(0, _onAppLaunch.SelectedIndex);
         SettingsManager.Settings.UseDefaultInstallLocation = _useDefaultInstall.IsChecked ?? false;
 
-        if (!string.IsNullOrEmpty(_locationPath.Text))
+        if (!string.IsNullOrEmpty(_locationPath.Text) && !SettingsManager.Settings.UseDefaultInstallLocation)
         {
             SettingsManager.Settings.CustomInstallFolder = _locationPath.Text;
         }

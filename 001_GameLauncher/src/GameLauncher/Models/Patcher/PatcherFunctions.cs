@@ -48,6 +48,7 @@ namespace GameLauncher.Models.Patcher
         public string currentRegion = "-";
         public string currentAppVersion = "-";
         private bool isFirstTimeCheckForUpdates = true;
+        private bool playAfterPatch;
 
         public MainWindow mainWindow;
         public GameLauncherPatcher Patcher;
@@ -505,7 +506,7 @@ namespace GameLauncher.Models.Patcher
                     isPatchingLauncher = false;
                 }
 
-                RunOnMainThread(() => { mainWindow.gameFunctions.UpdateSelectedGameStatus(); });
+                RunOnMainThread(() => { mainWindow.gameFunctions.UpdateSelectedGameStatus(); if (playAfterPatch) { PlayButtonClicked(); } });
 
                 return;
             }
@@ -522,13 +523,14 @@ namespace GameLauncher.Models.Patcher
                         GameFunctions.CurrentGame.IsInstalled = true;
                     }
 
-                    RunOnMainThread(() => { mainWindow.gameFunctions.UpdateSelectedGameStatus(); });
+                    RunOnMainThread(() => { mainWindow.gameFunctions.UpdateSelectedGameStatus(); if (playAfterPatch) { PlayButtonClicked(); } });
                 }
 
                 return;
             }
 
             // Else update failed
+            playAfterPatch = false;
             RunOnMainThread(() => { SetLauncherStatus(LauncherStatus.failed); });
         }
 
@@ -552,14 +554,13 @@ namespace GameLauncher.Models.Patcher
                 return;
             }
 
-            // Optional: Verify files before opening the launcher to start the game
-            if (LauncherConfig.VerifyFilesAtAppStart)
+            // Optional: Verify files before opening the launcher to start the game; the game starts once the patch has finished
+            if (LauncherConfig.VerifyFilesAtAppStart && !playAfterPatch)
             {
-                if (!StartMainAppPatch(false))
-                {
-                    return;
-                }
+                playAfterPatch = StartMainAppPatch(false);
+                return;
             }
+            playAfterPatch = false;
 
             if (GameFunctions.CurrentGame == null)
             {
@@ -593,7 +594,7 @@ namespace GameLauncher.Models.Patcher
                 // Check if app is already running
                 try
                 {
-                    if (Process.GetProcessesByName(Path.GetFileName(file.FullName)).Length > 0)
+                    if (Process.GetProcessesByName(OperatingSystem.IsWindows() ? Path.GetFileNameWithoutExtension(file.FullName) : Path.GetFileName(file.FullName)).Length > 0)
                     {
                         MessageBox.ShowAsync(mainWindow, "App is already running", "Launcher", MsgBoxButton.OK, MsgBoxIcon.None);
                         return;
