@@ -169,6 +169,12 @@ namespace GameLauncherCore
                     reason = failure.Reason;
                     detail = failure.Detail;
                 }
+                // One raised while the files are checked side by side.
+                catch (AggregateException e) when (e.InnerException is PatchFailure failure)
+                {
+                    reason = failure.Reason;
+                    detail = failure.Detail;
+                }
                 catch (Exception e)
                 {
                     if (!comms.Cancel)

@@ -216,7 +216,7 @@ public sealed class PatcherTests : IDisposable
         // A listed path that leads out of the game's folder: nothing is written there.
         host.Put("App/Game/outside.txt", "x");
         host.Put(GameManifest, "<VersionInfo><Name>App</Name><Version>1.0.0</Version><Files><File Path=\"../outside.txt\" FileSize=\"1\" /></Files></VersionInfo>");
-        Assert.Equal(PatchResult.Failed, Game(installed: false).Do(p => p.Run(false)).Patcher.Result);
+        Assert.Equal(PatchFailReason.FileIsNotValidOnServer, Game(installed: false).Do(p => p.Run(false)).Patcher.FailReason);
         Assert.False(File.Exists(Path.Combine(gameRoot, "..", "outside.txt")));
 
         host.Put(GameManifest, "<VersionInfo><Name>App");
