@@ -8,7 +8,7 @@ REPO="$(cd "$(dirname "$0")/.." && pwd -P)"
 INSTALL="${INSTALL_DIR:-$REPO/install}"
 PORT="${STUB_HOST_PORT:-8765}"
 
-dotnet publish "$REPO/001_GameLauncher/GameLauncher.csproj" -c Release -o "$INSTALL" --nologo -v quiet
+dotnet publish "$REPO/GameLauncher/GameLauncher.csproj" -c Release -o "$INSTALL" --nologo -v quiet
 INSTALL="$(cd "$INSTALL" && pwd -P)"
 install -m 755 "$REPO/stubs/SelfPatcher" "$INSTALL/SelfPatcher"
 VERSION_FILE="$INSTALL/LauncherData/Versions/Launcher_version.data"
