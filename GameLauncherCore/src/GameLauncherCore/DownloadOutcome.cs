@@ -1,0 +1,10 @@
+namespace GameLauncherCore
+{
+    public enum DownloadOutcome
+    {
+        Success,
+        Failed,
+        Corrupt,
+        Cancelled
+    }
+}
