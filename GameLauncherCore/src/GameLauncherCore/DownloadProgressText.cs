@@ -48,7 +48,7 @@ public static class DownloadProgressText
         if (bytesPerSecond is double speed && speed > 0 && !double.IsInfinity(speed))
         {
             left += Separator + Speed(speed);
-            if (total > done) right = TimeLeft(((double)(total - done)) / speed);
+            if (total > done) right = TimeLeft((total - done) / speed);
         }
         return new DownloadProgressParts(left, right);
     }
@@ -65,7 +65,7 @@ public static class DownloadProgressText
         if (bytesPerSecond is double speed && speed > 0 && !double.IsInfinity(speed))
         {
             parts += Separator + Speed(speed);
-            if (total > done) parts += Separator + TimeLeft(((double)(total - done)) / speed);
+            if (total > done) parts += Separator + TimeLeft((total - done) / speed);
         }
         return parts;
     }

@@ -27,10 +27,10 @@ public sealed class NewsFeedCache
     {
         lock (gate)
         {
-            if (running.TryGetValue(url, out var try_)) return try_;
-            try_ = DownloadOnceAsync(url);
-            if (!try_.IsCompleted) running[url] = try_;
-            return try_;
+            if (running.TryGetValue(url, out var pending)) return pending;
+            pending = DownloadOnceAsync(url);
+            if (!pending.IsCompleted) running[url] = pending;
+            return pending;
         }
     }
 

@@ -81,7 +81,7 @@ public class GameSettings : Window
             HorizontalAlignment = HorizontalAlignment.Stretch
         };
 
-        Button closeBo = new()
+        Button closeButton = new()
         {
             Content = "Done",
             Width = 110,
@@ -91,7 +91,7 @@ public class GameSettings : Window
             Foreground = Brushes.White
         };
 
-        closeBo.Click += (_, _) => Close();
+        closeButton.Click += (_, _) => Close();
 
         root.Children.Add(title);
         root.Children.Add(locationHeader);
@@ -100,7 +100,7 @@ public class GameSettings : Window
         root.Children.Add(_automaticUpdates);
         root.Children.Add(_useAdditionalArgs);
         root.Children.Add(_additionalArgs);
-        root.Children.Add(closeBo);
+        root.Children.Add(closeButton);
 
         Content = root;
     }

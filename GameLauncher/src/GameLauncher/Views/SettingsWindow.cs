@@ -51,20 +51,16 @@ public class SettingsWindow : Window
             HorizontalAlignment = HorizontalAlignment.Left
         };
 
-        ItemCollection englishItems = _language.Items;
-        ComboBoxItem englishItem = new()
+        _language.Items.Add(new ComboBoxItem
         {
             Content = "English (en_US)",
             Tag = "en_US"
-        };
-        englishItems.Add(englishItem);
-        ItemCollection spanishItems = _language.Items;
-        ComboBoxItem spanishItem = new()
+        });
+        _language.Items.Add(new ComboBoxItem
         {
             Content = "Español (es_MX)",
             Tag = "es_MX"
-        };
-        spanishItems.Add(spanishItem);
+        });
 
         TextBlock launchAction = new()
         {
@@ -166,7 +162,7 @@ public class SettingsWindow : Window
             }
         };
 
-        Button closeBo = new()
+        Button closeButton = new()
         {
             Content = "Done",
             Width = 110,
@@ -176,7 +172,7 @@ public class SettingsWindow : Window
             Foreground = Brushes.White
         };
 
-        closeBo.Click += (_, _) => Close();
+        closeButton.Click += (_, _) => Close();
 
         root.Children.Add(title);
         root.Children.Add(languageIntro);
@@ -190,7 +186,7 @@ public class SettingsWindow : Window
         root.Children.Add(location);
         root.Children.Add(_locationPath);
         root.Children.Add(_changeLocation);
-        root.Children.Add(closeBo);
+        root.Children.Add(closeButton);
 
         Content = root;
 

@@ -33,7 +33,7 @@ public class UninstallWindow : Window
 
         root.Children.Add(warning);
 
-        TextBlock configirmationTb = new()
+        TextBlock confirmationText = new()
         {
             Text = Localization.Get(LocalizationID.Uninstall_UninstallText, gameInfo.DisplayTitle),
             FontSize = 14,
@@ -42,7 +42,7 @@ public class UninstallWindow : Window
             TextAlignment = Avalonia.Media.TextAlignment.Center
         };
 
-        root.Children.Add(configirmationTb);
+        root.Children.Add(confirmationText);
 
         StackPanel row = new()
         {

@@ -605,7 +605,7 @@ namespace GameLauncher.Models.Patcher
                 // Launch the game
                 try
                 {
-                    Process p = Process.Start(new ProcessStartInfo(file.FullName)
+                    Process.Start(new ProcessStartInfo(file.FullName)
                     {
                         WorkingDirectory = file.DirectoryName,
                         Arguments = launchArgs,

@@ -25,7 +25,7 @@ namespace GameLauncher.Models.Window
             if (!resolutions.ContainsKey(index) || resolutions[index].width > screenWidth || resolutions[index].height > screenHeight)
             {
                 index = resolutions
-                    .Where(r => r.Value.width <= (int)screenWidth && r.Value.height <= (int)screenHeight)
+                    .Where(r => r.Value.width <= screenWidth && r.Value.height <= screenHeight)
                     .OrderByDescending(r => r.Value.width)
                     .ThenByDescending(r => r.Value.height)
                     .FirstOrDefault().Key;
