@@ -807,21 +807,21 @@ namespace GameLauncher.Models.Patcher
         {
             if (GameFunctions.CurrentGame == null) return;
 
-            string folder1 = PatcherFunctions.mainAppDirectory;
-            string folder2 = Path.Combine(Directory.GetCurrentDirectory(), LauncherConfig.MAINAPP_SUBDIRECTORY, GameFunctions.CurrentGame.RootName, PatcherFunctions.CurrentSelectedEnvironment);
-            string folder3 = Directory.GetCurrentDirectory();
+            string gameFolder = PatcherFunctions.mainAppDirectory;
+            string defaultFolder = Path.Combine(Directory.GetCurrentDirectory(), LauncherConfig.MAINAPP_SUBDIRECTORY, GameFunctions.CurrentGame.RootName, PatcherFunctions.CurrentSelectedEnvironment);
+            string currentFolder = Directory.GetCurrentDirectory();
 
-            if (Directory.Exists(folder1))
+            if (Directory.Exists(gameFolder))
             {
-                Utility.OpenURL(folder1);
+                Utility.OpenURL(gameFolder);
             }
-            else if (Directory.Exists(folder2))
+            else if (Directory.Exists(defaultFolder))
             {
-                Utility.OpenURL(folder2);
+                Utility.OpenURL(defaultFolder);
             }
             else
             {
-                Utility.OpenURL(folder3);
+                Utility.OpenURL(currentFolder);
             }
         }
 
